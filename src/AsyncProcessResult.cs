@@ -1,0 +1,61 @@
+using System;
+using System.Runtime.InteropServices.WindowsRuntime;
+using Windows.Foundation.Collections;
+using Windows.Foundation.Metadata;
+namespace ElviRix
+{
+    [Windows.Foundation.Metadata.Version(589826u)]
+    [Activatable(589826u)]
+    [Static(typeof(IAsyncProcessResultStatic), 589826u)]
+    internal sealed partial class ProcessResult : IAsyncProcessResultClass
+    {
+        private static ProcessResult m_SuccessResult;
+
+        /// <summary>
+        /// True only when ErrorCode is zero; any nonzero code, including a negative HResult, counts
+        /// as failure.
+        /// </summary>
+        public bool ReturnValue
+        {
+            get
+            {
+                return this.ErrorCode == 0;
+            }
+        }
+
+        /// <summary>
+        /// Lazily creates one shared success instance; callers that change it change it for
+        /// everyone.
+        /// </summary>
+        public static ProcessResult SuccessResult
+        {
+            get
+            {
+                // The check and assignment are not locked, so two threads may each build an
+                // instance, both equivalent.
+                if (ProcessResult.m_SuccessResult == null)
+                {
+                    ProcessResult m_SuccessResult = new ProcessResult();
+                    m_SuccessResult.ErrorMessage = "";
+                    m_SuccessResult.ErrorCode = 0;
+                    m_SuccessResult.InnerException = null;
+                    ProcessResult.m_SuccessResult = m_SuccessResult;
+                }
+                return ProcessResult.m_SuccessResult;
+            }
+        }
+    }
+
+    [Windows.Foundation.Metadata.Version(589826u)]
+    [Activatable(589826u)]
+    [Static(typeof(IAsyncProcessResultStatic), 589826u)]
+    public sealed class AsyncProcessResult : IAsyncProcessResultClass
+    {
+        public extern AsyncProcessResult();
+
+        public static extern AsyncProcessResult SuccessResult
+        {
+            get;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace ElviRix.Service
+{
+    internal delegate global::ElviRix.ProcessResult ParseResultCommand(XLiveTransport Transport, object Target);
+}
