@@ -98,6 +98,26 @@ namespace ElviRix
             }).AsAsyncOperation();
         }
 
+        public string ID { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public string HowTo { get; set; }
+        public string LeaderboardId { get; set; }
+        public string Score { get; set; }
+        public string Comments { get; set; }
+        public int Point { get; set; }
+        public XImage2 Image { get; set; }
+        public OpenXGame Session { get; set; }
+        public IPlayer Player { get; set; }
+        public bool IsSubmit { get; set; }
+        public bool IsOnline { get; set; }
+        public bool IsSecret { get; set; }
+        public bool IsEarned { get; set; }
+        /// <summary>
+        /// IsOnline is sent only with a Time.
+        /// </summary>
+        public DateTime? Time { get; set; }
+
         internal string AchievementKey { get; set; }
 
         /// <summary>

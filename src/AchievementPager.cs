@@ -90,6 +90,14 @@ namespace ElviRix
             }).AsAsyncOperation();
         }
 
+        public OpenXGame Session { get; set; }
+        public string GameID { get; set; }
+        public string GameName { get; set; }
+        public IPlayer Owner { get; set; }
+        public int AwardCount { get; set; }
+        public int TotalCount { get; set; }
+        public XImage2 Image { get; set; }
+
         public int Offset
         {
             get;
@@ -116,9 +124,12 @@ namespace ElviRix
             }
         }
 
-        public IList<AchievementItem> get_Achievements()
+        public IList<AchievementItem> Achievements
         {
-            return m_Achievements;
+            get
+            {
+                return m_Achievements;
+            }
         }
     }
 }

@@ -14,6 +14,7 @@ namespace ElviRix
 	internal sealed partial class AnnouncementClient : IAsyncObject, IAnnouncementClass
 	{
 		private IList<AnnouncementItem> m_List;
+		public OpenXGame Session { get; set; }
 		public AnnouncementClient([In] OpenXGame session)
 		{
 			this.m_List = new List<AnnouncementItem>();

@@ -11,6 +11,12 @@ namespace ElviRix
     {
         private static ProcessResult m_SuccessResult;
 
+        public int ErrorCode { get; set; }
+        public string ErrorMessage { get; set; }
+        public Exception InnerException { get; set; }
+        public string Level { get; set; }
+        public object Tag { get; set; }
+
         /// <summary>
         /// True only when ErrorCode is zero; any nonzero code, including a negative HResult, counts
         /// as failure.

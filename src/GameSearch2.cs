@@ -127,11 +127,14 @@ namespace ElviRix
                 }
                 ).AsAsyncOperation();
         }
-        [SpecialName]
-        public IList<MyGame2> get_GameList()
+        public IList<MyGame2> GameList
         {
-            return m_GameList;
+            get
+            {
+                return m_GameList;
+            }
         }
+        public OpenXGame Session { get; set; }
         public int Offset { get; private set; }
         public int Size { get; private set; }
         /// <summary>

@@ -1,4 +1,4 @@
-using ElviRix.Service.XLiveServiceManager;
+using static ElviRix.Service.XLiveServiceManager;
 using System;
 using System.Collections.Generic;
 using System.Linq;

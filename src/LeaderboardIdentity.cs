@@ -6,6 +6,10 @@ namespace ElviRix
     [Windows.Foundation.Metadata.Version(589826U)]
     internal sealed partial class LeaderboardIdentity : ILeaderboardProfileClass
     {
+        public string ID { get; set; }
+        public string Title { get; set; }
+        public ValueKind DataType { get; set; }
+
         protected LeaderboardIdentity(string ID, string Title, ValueKind type)
         {
             // Checks ID and Title for null; the two-argument Create passes an empty Title, so only

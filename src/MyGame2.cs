@@ -28,6 +28,14 @@ namespace ElviRix
 
         public GameProfile Profile { get; set; }
 
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public string Developer { get; set; }
+        public string MarketplaceId { get; set; }
+        public string Price { get; set; }
+        public float UserRating { get; set; }
+        public XImage2 Image { get; set; }
+
         public IAsyncOperation<ProcessResult> GetProfileAsync()
         {
             return Task.Run<ProcessResult>(new Func<Task<ProcessResult>>(this.GetProfileCoreAsync)).AsAsyncOperation();

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using ElviRix.Service;
 using ElviRix.Utility;
 using System.Runtime.InteropServices;
-using Windows.Networking.Sockets;
 using Windows.Storage.Streams;
 namespace ElviRix
 {
@@ -394,6 +393,10 @@ namespace ElviRix
                 return Ret;
             }
         }
+        public OpenXGame CurrentSession { get; set; }
+        public string PlayerTicket { get; set; }
+        public PrivacyLevel Type { get; set; }
+        public ServiceState FeatureStates { get; set; }
         public string ID { get; set; }
         /// <summary>
         /// unique account name for login(local account only)

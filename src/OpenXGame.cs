@@ -1,6 +1,4 @@
-using ElviRix.Model;
 using ElviRix.Service;
-using ElviRix.Service.Json;
 using ElviRix.Utility;
 using System;
 using System.Collections.Generic;
@@ -21,6 +19,12 @@ namespace ElviRix
     RequestState m_SNSProvidersState = RequestState.NotRequest;
     IList<SocialNetworkProvider> _SNSProviders = new List<SocialNetworkProvider>();
     internal string SecretKey { get; set; }
+    public string ID { get; set; }
+    public string AnonymousID { get; set; }
+    public ServiceState States { get; set; }
+    public long TimeOut { get; set; }
+    public IPlayer Owner { get; set; }
+    public AchievementPager Achievements { get; set; }
 
     /// <summary>
     /// LoadPlayerInfo restores the cached player and sets Owner and Achievements, so the object is
@@ -62,7 +66,7 @@ namespace ElviRix
       {
         // With no readable type, a non-empty cached account name is taken to mean a registered
         // player; otherwise the player is anonymous.
-        Type = String.IsNullOrEmpty(AccountName) ? PrivacyLevel.Anonymous : PrivacyLevel.Registered;
+        Type = String.IsNullOrEmpty(AccountName) ? PrivacyLevel.Anonymous : PrivacyLevel.Normal;
       }
       // SaveCache writes "" in place of a null ID, so a saved empty value here gets a fresh GUID.
       // Only the exact empty string triggers this.

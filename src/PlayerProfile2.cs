@@ -21,5 +21,22 @@ namespace ElviRix
             this.Reputation = "";
             this.HomePage = "";
         }
+
+        public string ID { get; set; }
+        public string Title { get; set; }
+        public string Motto { get; set; }
+        public string Region { get; set; }
+        public string Party { get; set; }
+        public string Level { get; set; }
+        public string Reputation { get; set; }
+        public string HomePage { get; set; }
+        public int Friends { get; set; }
+        public int Following { get; set; }
+        public int Followers { get; set; }
+        public int Listed { get; set; }
+        public int Points { get; set; }
+        public int MyGames { get; set; }
+        public int FavoriteGames { get; set; }
+        public int MyAchievements { get; set; }
     }
 }

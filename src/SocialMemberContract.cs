@@ -22,6 +22,10 @@ namespace ElviRix
             this.Player = player;
         }
 
+        public SocialNetworkProvider Provider { get; set; }
+        public OnlinePlayer3 Player { get; set; }
+        public LoginMode Type { get; set; }
+
         internal string MemberId { get; set; }
 
         /// <summary>

@@ -7,6 +7,12 @@ namespace ElviRix
     {
         private string _logo;
 
+        public string ID { get; set; }
+        public string Name { get; set; }
+        public string LoginUrl { get; set; }
+        public string Url { get; set; }
+        public XImage2 LogoImage { get; set; }
+
         /// <summary>
         /// Only creatable inside this assembly.
         /// </summary>

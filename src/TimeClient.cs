@@ -11,6 +11,8 @@ namespace ElviRix
 	[Activatable(589826u)]
 	internal sealed class TimeClient : IAsyncObject, ITimeSynchronizationClass
 	{
+		public DateTime UTCTime { get; set; }
+
 		public IAsyncOperation<ProcessResult> GetUTCTimeAsync()
 		{
 			// The service call runs on a thread-pool task, wrapped as a Windows Runtime async

@@ -13,5 +13,7 @@ namespace ElviRix
             // absolute URL.
             this.Url = new Uri(photoUrl);
         }
+
+        public Uri Url { get; set; }
     }
 }

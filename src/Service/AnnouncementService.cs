@@ -29,9 +29,7 @@ namespace ElviRix.Service
 
         private ProcessResult ParseXMLGetList(XLiveTransport Transport, object Target)
         {
-            // Starts from the shared SuccessResult. When an Error element is found, ErrorHandle
-            // writes into that same instance.
-            ProcessResult result = global::ElviRix.ProcessResult.SuccessResult;
+            ProcessResult result = new ProcessResult();
             string xmlStr = Target as string;
             if (xmlStr == null)
             {

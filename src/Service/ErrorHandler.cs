@@ -60,6 +60,7 @@ namespace ElviRix.Service
         public const int GAMERSSION_PNURI_FAILED = 4368;
         public const int XML_REGISTER_PNURI_FAILED = 4369;
         public const int XML_PARSE_REGISTER_PNURI_FAILED = 4370;
+        public const int SNS_CAN_NOT_GET_LOGIN_RESULT = 4371;
 
         public const int LEADERBOARDID_NAME_IS_NULL = 4608;
         public const int ONLINEPLAYER_ID_NULL = 4609;
@@ -106,6 +107,16 @@ namespace ElviRix.Service
         public const int LAST_ERROR = 5888;
 
         public const int CAN_NOT_GET_ANNOUNCEMENT = 6144;
+
+        public const int SNS_CAN_NOT_GET_PROVIDERS = 6401;
+
+        /// <summary>
+        /// The code that AchievementPager reports for a session without ID.
+        /// </summary>
+        public static class XOSError
+        {
+            public const int ErrorClosedSession = GAME_SESSION_INVALID;
+        }
 
         public static bool IsNetworkError(int ErrorCode)
         {
@@ -186,6 +197,7 @@ namespace ElviRix.Service
             m_ErrorList.Add(GAMERSSION_PNURI_FAILED, "Register PushNotificationUri failed, Game session is not Valid");
             m_ErrorList.Add(XML_REGISTER_PNURI_FAILED, "Register PushNotificationUri failed");
             m_ErrorList.Add(XML_PARSE_REGISTER_PNURI_FAILED, "Register PushNotificationUri failed, XML parse failed");
+            m_ErrorList.Add(SNS_CAN_NOT_GET_LOGIN_RESULT, "Can not get the social login result");
             #endregion
 
             #region LeaderBoard Error
@@ -240,6 +252,10 @@ namespace ElviRix.Service
 
             #region Announcement
             m_ErrorList.Add(CAN_NOT_GET_ANNOUNCEMENT, "Can not get Announcement from Transport instances");
+            #endregion
+
+            #region SNS Error
+            m_ErrorList.Add(SNS_CAN_NOT_GET_PROVIDERS, "Can not get the social network providers");
             #endregion
         }
     }

@@ -1,4 +1,3 @@
-using ElviRix.ErrorCode;
 using System;
 using System.Threading.Tasks;
 using System.Xml;

@@ -10,11 +10,11 @@ namespace ElviRix.Service
         protected internal LeaderboardService()
         {
             // Every query command maps to the same score parser. Only SubmitScore has its own.
-            this.RegisterCommand("Leaderboard.GetHighScores", new XLiveService.ParseResultCommand(ParseXMLGetPlayerScores));
-            this.RegisterCommand("Leaderboard.GetMyScores", new XLiveService.ParseResultCommand(this.ParseXMLGetPlayerScores));
-            this.RegisterCommand("Leaderboard.GetFriendsScores", new XLiveService.ParseResultCommand(this.ParseXMLGetPlayerScores));
-            this.RegisterCommand("Leaderboard.GetPlayerScores", new XLiveService.ParseResultCommand(this.ParseXMLGetPlayerScores));
-            this.RegisterCommand("Leaderboard.SubmitScore", new XLiveService.ParseResultCommand(this.ParseXMLSubmitScore));
+            this.RegisterCommand("Leaderboard.GetHighScores", new ParseResultCommand(ParseXMLGetPlayerScores));
+            this.RegisterCommand("Leaderboard.GetMyScores", new ParseResultCommand(this.ParseXMLGetPlayerScores));
+            this.RegisterCommand("Leaderboard.GetFriendsScores", new ParseResultCommand(this.ParseXMLGetPlayerScores));
+            this.RegisterCommand("Leaderboard.GetPlayerScores", new ParseResultCommand(this.ParseXMLGetPlayerScores));
+            this.RegisterCommand("Leaderboard.SubmitScore", new ParseResultCommand(this.ParseXMLSubmitScore));
         }
 
         /// <summary>

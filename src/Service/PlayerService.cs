@@ -1,5 +1,3 @@
-using ElviRix.Signal;
-using ElviRix.XNetwork;
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -176,7 +174,7 @@ namespace ElviRix.Service
         /// </summary>
         private ProcessResult ParseXMLPlayerPorfile(XLiveTransport Transport, object Target)
         {
-            ProcessResult oret = ProcessResult.SuccessResult;
+            ProcessResult oret = new ProcessResult();
             string target = Target as string;
             if (target == null)
             {
@@ -226,7 +224,7 @@ namespace ElviRix.Service
                                 oret = ErrorHandler.MakeErrorResult(ErrorCode.MISS_PROFILE_STATE);
                                 return oret;
                             }
-                            DeviceX.OnlineStates = (PlayerState)tempState;
+                            DeviceX.OnlineStates = (PresenceStatus)tempState;
                             tempProfile = new PlayerProfile2(odid);
                         }
                         else if (reader.Name == "Name")
@@ -353,7 +351,7 @@ namespace ElviRix.Service
         /// </summary>
         private ProcessResult ParseXMLPlayerMyAchievements(XLiveTransport Transport, object Target)
         {
-            ProcessResult oret = ProcessResult.SuccessResult;
+            ProcessResult oret = new ProcessResult();
             string target = Target as string;
             if (target == null)
             {
@@ -480,7 +478,7 @@ namespace ElviRix.Service
 
         private ProcessResult ParseXMLPlayerGetMyFirends(XLiveTransport Transport, object Target)
         {
-            ProcessResult oret = ProcessResult.SuccessResult;
+            ProcessResult oret = new ProcessResult();
             string target = Target as string;
             if (target == null)
             {
@@ -578,7 +576,7 @@ namespace ElviRix.Service
                             {
                                 onState = 0;
                             }
-                            Friend.OnlineStates = (PlayerState)onState;
+                            Friend.OnlineStates = (PresenceStatus)onState;
 
                             // Same rule as the online state, with the range 0 to 3; a missing or
                             // out of range FollowState makes the entry state 0.
@@ -587,7 +585,7 @@ namespace ElviRix.Service
                             {
                                 followState = 0;
                             }
-                            Friend.FollowState = (FollowState)followState;
+                            Friend.FollowState = (InternalFollowState)followState;
                             if (fpurl != null && fpurl.Trim() != "")
                                 Friend.Photo = XImageManager.GetXImage(fpurl);
                             // In unfiltered mode a friend in state 0 goes into no list, because
@@ -596,11 +594,11 @@ namespace ElviRix.Service
                             {
                                 lock (DeviceX)
                                 {
-                                    if (Friend.FollowState == FollowState.FollowPlayer)
+                                    if (Friend.FollowState == InternalFollowState.FollowPlayer)
                                         DeviceX.MyFollowings.Add(Friend);
-                                    if (Friend.FollowState == FollowState.FollowMe)
+                                    if (Friend.FollowState == InternalFollowState.FollowMe)
                                         DeviceX.MyFollowers.Add(Friend);
-                                    if (Friend.FollowState == FollowState.Friends)
+                                    if (Friend.FollowState == InternalFollowState.Friends)
                                         DeviceX.MyFirends.Add(Friend);
                                 }
                             }
@@ -613,11 +611,11 @@ namespace ElviRix.Service
                                     // the reply are dropped rather than placed in other lists.
                                     if (tempFollowState == 0 && Friend.FollowState == 0)
                                         DeviceX.Strangers.Add(Friend);
-                                    if (tempFollowState == InternalFollowState.FollowPlayer && Friend.FollowState == FollowState.FollowPlayer)
+                                    if (tempFollowState == InternalFollowState.FollowPlayer && Friend.FollowState == InternalFollowState.FollowPlayer)
                                         DeviceX.MyFollowings.Add(Friend);
-                                    if (tempFollowState == InternalFollowState.FollowMe && Friend.FollowState == FollowState.FollowMe)
+                                    if (tempFollowState == InternalFollowState.FollowMe && Friend.FollowState == InternalFollowState.FollowMe)
                                         DeviceX.MyFollowers.Add(Friend);
-                                    if (tempFollowState == InternalFollowState.Friends && Friend.FollowState == FollowState.Friends)
+                                    if (tempFollowState == InternalFollowState.Friends && Friend.FollowState == InternalFollowState.Friends)
                                         DeviceX.MyFirends.Add(Friend);
                                 }
                                 
@@ -653,7 +651,7 @@ namespace ElviRix.Service
         /// </summary>
         private ProcessResult ParseXMLPlayerGetMyScores(XLiveTransport Transport, object Target)
         {
-            ProcessResult oret = ProcessResult.SuccessResult;
+            ProcessResult oret = new ProcessResult();
             string target = Target as string;
             if (target == null)
             {
@@ -757,7 +755,7 @@ namespace ElviRix.Service
         /// </summary>
         private ProcessResult ParseXMLPlayerGetMyGames(XLiveTransport Transport, object Target)
         {
-            ProcessResult oret = ProcessResult.SuccessResult;
+            ProcessResult oret = new ProcessResult();
             string target = Target as string;
             if (target == null)
             {

@@ -29,11 +29,19 @@ namespace ElviRix.Utility
         {
             IBuffer inputBuffer = CryptographicBuffer.ConvertStringToBinary(plainText, BinaryStringEncoding.Utf8);
 
-            // Every call creates a new key pair of KeySize bits and overwrites the stored blobs.
-            // Decrypt therefore only works on text produced by the most recent Encrypt call.
+            // The key pair stored in the settings is reused, so every text encrypted before stays
+            // decryptable; a new pair of KeySize bits is made only when none is stored.
             Algorithm = AsymmetricKeyAlgorithmProvider.OpenAlgorithm(AsymmetricAlgorithmNames.RsaPkcs1);
 
-            keyPair = Algorithm.CreateKeyPair(KeySize);
+            string storedKeyPair = Settings.GetValue("blobOfKeyPair") as string;
+            if (String.IsNullOrEmpty(storedKeyPair))
+            {
+                keyPair = Algorithm.CreateKeyPair(KeySize);
+            }
+            else
+            {
+                keyPair = Algorithm.ImportKeyPair(CryptographicBuffer.DecodeFromHexString(storedKeyPair));
+            }
             blobOfPublicKey = keyPair.ExportPublicKey();
             blobOfKeyPair = keyPair.Export();
 
