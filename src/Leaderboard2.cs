@@ -40,6 +40,7 @@ namespace ElviRix
                 throw new NullReferenceException();
             this.m_Session = session;
             this.Key = LeaderboardKey;
+            this.m_Profile = session.LeaderboardProfiles.FirstOrDefault(p => p.ID == LeaderboardKey);
             // Each new instance starts at offset 0 with a page size of 30 until a paged overload
             // changes them.
             this.Offset = 0;
@@ -146,10 +147,9 @@ namespace ElviRix
                     // Offset and Size are stored on the instance before the call, because the
                     // service receives only this object and reads the paging from it. Their new
                     // values stay in effect for later calls that take no paging arguments.
-                    // timeRange is not passed on by this overload.
                     this.Offset = offset;
                     this.Size = pageSize;
-                    result = await LeaderboardService.GetHighScoresAsync(this);
+                    result = await LeaderboardService.GetHighScoresAsync(this, timeRange);
                 }
                 catch (Exception ex)
                 {
@@ -383,13 +383,12 @@ namespace ElviRix
             return Task.Run(async () =>
             {
                 ProcessResult result;
-                // Each player is appended through its string conversion, and the entries are
-                // comma-joined as for accounts. An empty array sends an empty string, and a null
+                // Each player's ID is appended, and the entries are comma-joined as for accounts. An empty array sends an empty string, and a null
                 // array faults the operation because this runs outside the try.
                 var stringBuilder = new StringBuilder();
                 for (int i = 0; i < players.Length; i++)
                 {
-                    stringBuilder.Append(players[i]);
+                    stringBuilder.Append(players[i].ID);
                     if (i != players.Length - 1)
                         stringBuilder.Append(",");
                 }
@@ -426,7 +425,7 @@ namespace ElviRix
                 var stringBuilder = new StringBuilder();
                 for (int i = 0; i < players.Length; i++)
                 {
-                    stringBuilder.Append(players[i]);
+                    stringBuilder.Append(players[i].ID);
                     if (i != players.Length - 1)
                         stringBuilder.Append(",");
                 }

@@ -13,7 +13,7 @@ namespace ElviRix.Service
             this.RegisterCommand("Leaderboard.GetHighScores", new ParseResultCommand(ParseXMLGetPlayerScores));
             this.RegisterCommand("Leaderboard.GetMyScores", new ParseResultCommand(this.ParseXMLGetPlayerScores));
             this.RegisterCommand("Leaderboard.GetFriendsScores", new ParseResultCommand(this.ParseXMLGetPlayerScores));
-            this.RegisterCommand("Leaderboard.GetPlayerScores", new ParseResultCommand(this.ParseXMLGetPlayerScores));
+            this.RegisterCommand("Leaderboard.GetPlayersScores", new ParseResultCommand(this.ParseXMLGetPlayerScores));
             this.RegisterCommand("Leaderboard.SubmitScore", new ParseResultCommand(this.ParseXMLSubmitScore));
         }
 
@@ -82,6 +82,7 @@ namespace ElviRix.Service
             // what the server receives.
             transport.Parameters.Add("Time_Range", ((Int32)TimeRange).ToString());
             transport.Parameters.Add("Offset", leaderboard.Offset.ToString());
+            transport.Parameters.Add("Size", leaderboard.Size.ToString());
 
             transport.IsSecureTransport = false;
             transport.IsEncrypt = false;
@@ -247,8 +248,8 @@ namespace ElviRix.Service
         }
 
         /// <summary>
-        /// This one parser serves all four score queries. It only appends to leaderboard.Scores and
-        /// never clears it, so fetching another page adds to the scores already there.
+        /// This one parser serves all four score queries. The Scores element clears
+        /// leaderboard.Scores, so each page or query replaces the scores already there.
         /// </summary>
         private ProcessResult ParseXMLGetPlayerScores(XLiveTransport Transport, object Target)
         {
@@ -292,6 +293,9 @@ namespace ElviRix.Service
 				        	    // skipped rather than examined by the loop.
 				        	    reader.Read();
 				    		} else if (reader.Name == "Scores") {
+				        	    // A new list of scores replaces the one from an earlier page or
+				        	    // query.
+				        	    leaderboard.Scores.Clear();
 				        	    string Type = reader.GetAttribute("Type");
 				        	    string Size = reader.GetAttribute("Size");
 				        	} else if (reader.Name == "Score") {

@@ -38,12 +38,10 @@ namespace ElviRix.Service
                 trans.Parameters.Add("MemberId", session.CurrentPlayer.ID);
             }
             
-            ProcessResult response = await trans.BeginRequestAsync();
-
-            // Set after the await; the parser registered in the constructor runs inside EndRequest
-            // before this line, so this state can overwrite the Succeed or Failed state the parser
-            // set.
+            // Set before the request; the parser registered in the constructor sets the Succeed or
+            // Failed state when the reply is parsed.
             session.SetSocialProvidersStatus(RequestState.IsRequesting);
+            ProcessResult response = await trans.BeginRequestAsync();
             return response;
         }
      

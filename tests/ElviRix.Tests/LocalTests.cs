@@ -15,8 +15,11 @@ namespace ElviRix.Tests
     [Collection("Service")]
     public class LocalTests
     {
-        public LocalTests()
+        private readonly ServiceFixture m_Fixture;
+
+        public LocalTests(ServiceFixture fixture)
         {
+            m_Fixture = fixture;
             ApplicationData.Current.LocalSettings.Values.Clear();
         }
 
@@ -84,11 +87,12 @@ namespace ElviRix.Tests
         public async Task QueryWithoutSessionIdGives4103()
         {
             OpenXGame session = XLiveGameManager2.CreateSession("key");
+            int sent = m_Fixture.Server.Commands.Count;
 
             ProcessResult result = await session.QueryAsync();
 
             Assert.Equal(4103, result.ErrorCode);
-            Assert.False(session.IsValid);
+            Assert.Equal(sent, m_Fixture.Server.Commands.Count);
         }
     }
 }

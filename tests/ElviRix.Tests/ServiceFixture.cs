@@ -1,0 +1,59 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using ElviRix;
+using Windows.Storage;
+using XLiveServerStub;
+using Xunit;
+
+namespace ElviRix.Tests
+{
+    /// <summary>
+    /// One game service stand-in for the whole run, reached as HttpClient's proxy. The session, the
+    /// service table and the local settings are static, so every test class joins this collection.
+    /// </summary>
+    public sealed class ServiceFixture : IDisposable
+    {
+        public ServiceFixture()
+        {
+            Server = XLiveServer.Start(0);
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + Server.Port);
+        }
+
+        public XLiveServer Server { get; private set; }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+        }
+
+        /// <summary>
+        /// Clears the settings and opens a session as an anonymous player.
+        /// </summary>
+        internal static async Task<OpenXGame> OpenAsync()
+        {
+            ApplicationData.Current.LocalSettings.Values.Clear();
+            OpenXGame session = XLiveGameManager2.CreateSession("test-secret-key");
+            Assert.True((await session.OpenAsync()).ReturnValue);
+            return session;
+        }
+
+        /// <summary>
+        /// Opens a session, creates a new account and logs it on.
+        /// </summary>
+        internal static async Task<OpenXGame> LogonAsync(string title, bool saved = false)
+        {
+            OpenXGame session = await OpenAsync();
+            string name = "user" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Assert.True((await session.CurrentPlayer.CreateAccountAsync(name, "pw-" + name, title)).ReturnValue);
+            Assert.True((await session.CurrentPlayer.LogonAsync(name, "pw-" + name, saved)).ReturnValue);
+            return session;
+        }
+    }
+
+    [CollectionDefinition("Service")]
+    public class ServiceCollection : ICollectionFixture<ServiceFixture>
+    {
+    }
+}
