@@ -47,6 +47,7 @@ namespace ElviRix
             }
             this.Session = session;
             this.AchievementKey = AchievementKey;
+            this.ID = AchievementKey;
             this.Player = session.CurrentPlayer;
         }
 

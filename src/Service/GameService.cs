@@ -19,6 +19,7 @@ namespace ElviRix.Service
             RegisterCommand("Game.GetLeaderboards", ParseGameGetLeaderboards);
             RegisterCommand("Game.GetAchievements", ParseGameGetAchievements);
             RegisterCommand("Game.GetOnlinePlayer", ParseGameGetOnlinePlayer);
+            RegisterCommand("Game.GetCategory", ParseGameGetCategory);
         }
 
         /// <summary>
@@ -944,6 +945,68 @@ namespace ElviRix.Service
 
                             Sender.GameList.Add(gm);
                         }
+                    }
+                }
+            }
+            catch (System.Xml.XmlException xe)
+            {
+                hr = ErrorHandler.MakeErrorResult(ErrorCodes.XLiveError_ResponseDataFormatError);
+                hr.ErrorMessage = xe.Message;
+                hr.InnerException = xe;
+            }
+            catch (Exception e)
+            {
+                hr = ErrorHandler.MakeErrorResult(ErrorCodes.XLiveError_UnknowError);
+                hr.ErrorMessage = e.Message;
+                hr.InnerException = e;
+            }
+        End:
+            return hr;
+        }
+
+        /// <summary>
+        /// 解析游戏分类
+        /// </summary>
+        private ProcessResult ParseGameGetCategory(XLiveTransport Transport, object Target)
+        {
+            ProcessResult hr = new ProcessResult();
+            string response = Target as string;
+            if (null == response)
+            {
+                hr = ErrorHandler.MakeErrorResult(ErrorCodes.XLiveError_EmptyResponseData);
+                goto End;
+            }
+
+            // The categories are collected first and replace the shared list only when the whole
+            // reply was read, so an Error reply leaves the earlier list in place.
+            var categories = new System.Collections.Generic.List<GameCategory2>();
+            StringReader sr = new StringReader(response);
+            XmlReader reader = XmlReader.Create(sr);
+
+            try
+            {
+                while (reader.Read())
+                {
+                    if (reader.NodeType != XmlNodeType.Element) continue;
+                    if (reader.Name == "Error")
+                    {
+                        ErrorHandle(hr, reader);
+                        goto End;
+                    }
+                    else if (reader.Name == "Category")
+                    {
+                        GameCategory2 category = new GameCategory2();
+                        category.ID = reader.GetAttribute("ID");
+                        category.Name = reader.GetAttribute("Name");
+                        categories.Add(category);
+                    }
+                }
+                lock (GameSearch2.GameCategories)
+                {
+                    GameSearch2.GameCategories.Clear();
+                    foreach (GameCategory2 category in categories)
+                    {
+                        GameSearch2.GameCategories.Add(category);
                     }
                 }
             }

@@ -87,7 +87,7 @@ namespace XLiveServerStub
 
         private static readonly string[][] Providers = { new[] { "circle", "Circle" }, new[] { "notes", "Notes" } };
 
-        public readonly List<string> Commands = new List<string>();
+        public readonly List<string> Requests = new List<string>();
         private readonly Dictionary<string, Game> m_Games = new Dictionary<string, Game>();
         private readonly List<Account> m_Accounts = new List<Account>();
         private readonly List<Session> m_Sessions = new List<Session>();
@@ -100,9 +100,9 @@ namespace XLiveServerStub
         public ServiceState()
         {
             AddGame(new Game { ID = "space-race", Name = "Space Race", Description = "Race through the stars", Developer = "Orbit Works", Category = "action", Tag = "racing,space", Price = "1.99", Rating = 4.5f });
-            AddGame(new Game { ID = "block-drop", Name = "Block Drop", Description = "Drop and stack blocks", Developer = "Cube Studio", Category = "puzzle", Tag = "blocks", Rating = 3.5f });
+            AddGame(new Game { ID = "block-drop", Name = "Block Drop", Description = "Drop and stack blocks", Developer = "Cube Studio", Category = "puzzle", Tag = "blocks,family", Rating = 3.5f });
             AddGame(new Game { ID = "goal-keeper", Name = "Goal Keeper", Description = "Stop every shot", Developer = "Field Games", Category = "sports", Tag = "football", Price = "0.99", Rating = 4 });
-            AddGame(new Game { ID = "word-grid", Name = "Word Grid", Description = "Find the hidden words", Developer = "Cube Studio", Category = "puzzle", Tag = "words", Type = "App", Rating = 5 });
+            AddGame(new Game { ID = "word-grid", Name = "Word Grid", Description = "Find the hidden words", Developer = "Cube Studio", Category = "puzzle", Tag = "words,family", Type = "App", Rating = 5 });
             AddGame(new Game { ID = "tank-duel", Name = "Tank Duel", Description = "Not released yet", Developer = "Orbit Works", Category = "action", Tag = "tanks", Published = false });
         }
 
@@ -113,7 +113,6 @@ namespace XLiveServerStub
 
         public string Handle(string command, Dictionary<string, string> query)
         {
-            Commands.Add(command);
             try
             {
                 switch (command)
@@ -239,7 +238,7 @@ namespace XLiveServerStub
 
         private Account ByID(string id)
         {
-            Account account = m_Accounts.FirstOrDefault(a => a.ID == id);
+            Account account = m_Accounts.FirstOrDefault(a => string.Equals(a.ID, id, StringComparison.OrdinalIgnoreCase));
             if (account == null)
             {
                 throw new ServiceException(UnknownPlayer, "Unknown player " + id);
@@ -760,6 +759,10 @@ namespace XLiveServerStub
             string[] achievement = AchievementByID(Required(query, "Achievement_ID"));
             Account player = query.ContainsKey("Player_Ticket") ? ByTicket(query) : null;
             string key = player == null ? Required(query, "Anonymous") : player.ID;
+            if (query.ContainsKey("LeaderboardID"))
+            {
+                Board(query["LeaderboardID"]);
+            }
             Award award = FindAward(session.GameID, achievement[0], key);
             if (award == null)
             {

@@ -43,11 +43,11 @@ namespace XLiveServerStub
         }
 
         /// <summary>
-        /// The commands received so far, in order.
+        /// The commands received so far, in order, each with its query string.
         /// </summary>
-        public IList<string> Commands
+        public IList<string> Requests
         {
-            get { lock (m_State) { return new List<string>(m_State.Commands); } }
+            get { lock (m_State) { return new List<string>(m_State.Requests); } }
         }
 
         public void Dispose()
@@ -121,6 +121,7 @@ namespace XLiveServerStub
                 string reply;
                 lock (m_State)
                 {
+                    m_State.Requests.Add(Uri.UnescapeDataString(path[1]) + url.Query);
                     reply = m_State.Handle(Uri.UnescapeDataString(path[1]), ParseQuery(url.Query));
                 }
                 Respond(stream, "200 OK", "text/xml; charset=utf-8", Encoding.UTF8.GetBytes(reply));

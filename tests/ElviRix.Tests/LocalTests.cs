@@ -87,12 +87,12 @@ namespace ElviRix.Tests
         public async Task QueryWithoutSessionIdGives4103()
         {
             OpenXGame session = XLiveGameManager2.CreateSession("key");
-            int sent = m_Fixture.Server.Commands.Count;
+            int sent = m_Fixture.Server.Requests.Count;
 
             ProcessResult result = await session.QueryAsync();
 
             Assert.Equal(4103, result.ErrorCode);
-            Assert.Equal(sent, m_Fixture.Server.Commands.Count);
+            Assert.Equal(sent, m_Fixture.Server.Requests.Count);
         }
     }
 }

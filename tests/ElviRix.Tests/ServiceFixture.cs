@@ -29,12 +29,13 @@ namespace ElviRix.Tests
         }
 
         /// <summary>
-        /// Clears the settings and opens a session as an anonymous player.
+        /// Clears the settings and opens a session as an anonymous player; each secret key is a
+        /// game of its own.
         /// </summary>
-        internal static async Task<OpenXGame> OpenAsync()
+        internal static async Task<OpenXGame> OpenAsync(string secretKey = "test-secret-key")
         {
             ApplicationData.Current.LocalSettings.Values.Clear();
-            OpenXGame session = XLiveGameManager2.CreateSession("test-secret-key");
+            OpenXGame session = XLiveGameManager2.CreateSession(secretKey);
             Assert.True((await session.OpenAsync()).ReturnValue);
             return session;
         }
@@ -42,13 +43,21 @@ namespace ElviRix.Tests
         /// <summary>
         /// Opens a session, creates a new account and logs it on.
         /// </summary>
-        internal static async Task<OpenXGame> LogonAsync(string title, bool saved = false)
+        internal static async Task<OpenXGame> LogonAsync(string title, bool saved = false, string secretKey = "test-secret-key")
         {
-            OpenXGame session = await OpenAsync();
+            OpenXGame session = await OpenAsync(secretKey);
             string name = "user" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Assert.True((await session.CurrentPlayer.CreateAccountAsync(name, "pw-" + name, title)).ReturnValue);
             Assert.True((await session.CurrentPlayer.LogonAsync(name, "pw-" + name, saved)).ReturnValue);
             return session;
+        }
+
+        /// <summary>
+        /// Another account as the service's other players see it.
+        /// </summary>
+        internal static OnlinePlayer2 Other(OpenXGame session)
+        {
+            return new OnlinePlayer2(session.CurrentPlayer.ID, session.CurrentPlayer.AccountName);
         }
     }
 

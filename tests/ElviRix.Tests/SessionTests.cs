@@ -84,10 +84,10 @@ namespace ElviRix.Tests
         public async Task LogonWithAnEmptyAccountFaultsBeforeAnyRequest()
         {
             OpenXGame session = await ServiceFixture.OpenAsync();
-            int sent = m_Fixture.Server.Commands.Count;
+            int sent = m_Fixture.Server.Requests.Count;
 
             await Assert.ThrowsAsync<NullReferenceException>(async () => await session.CurrentPlayer.LogonAsync("", "secret", true));
-            Assert.Equal(sent, m_Fixture.Server.Commands.Count);
+            Assert.Equal(sent, m_Fixture.Server.Requests.Count);
         }
 
         [Fact]
