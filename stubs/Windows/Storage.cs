@@ -45,6 +45,7 @@ namespace Windows.Storage
     internal sealed class PropertySet : Dictionary<string, object>, IPropertySet
     {
         private readonly string m_File;
+        private readonly object m_Lock = new object();
 
         internal PropertySet(string file)
         {
@@ -70,18 +71,18 @@ namespace Windows.Storage
 
         public new object this[string key]
         {
-            get { lock (m_File) { return base[key]; } }
-            set { lock (m_File) { base[key] = value; Save(); } }
+            get { lock (m_Lock) { return base[key]; } }
+            set { lock (m_Lock) { base[key] = value; Save(); } }
         }
 
         public new void Add(string key, object value)
         {
-            lock (m_File) { base.Add(key, value); Save(); }
+            lock (m_Lock) { base.Add(key, value); Save(); }
         }
 
         public new bool Remove(string key)
         {
-            lock (m_File)
+            lock (m_Lock)
             {
                 bool removed = base.Remove(key);
                 if (removed)
@@ -94,7 +95,7 @@ namespace Windows.Storage
 
         public new void Clear()
         {
-            lock (m_File) { base.Clear(); Save(); }
+            lock (m_Lock) { base.Clear(); Save(); }
         }
     }
 }

@@ -668,7 +668,8 @@ namespace XLiveServerStub
             IEnumerable<Score> scores = Ranked(board).Where(s => s.GameID == session.GameID);
             if (command == "Leaderboard.GetHighScores")
             {
-                int days = Number(query, "Time_Range", 0) == 1 ? 1 : Number(query, "Time_Range", 0) == 2 ? 7 : 0;
+                int range = Number(query, "Time_Range", 0);
+                int days = range == 1 ? 1 : range == 2 ? 7 : 0;
                 if (days > 0)
                 {
                     scores = scores.Where(s => s.Time > DateTime.UtcNow.AddDays(-days));
@@ -716,22 +717,26 @@ namespace XLiveServerStub
             string anonymous = Required(query, "Anonymous");
             string board = Required(query, "Leaderboard_ID");
             string value = Required(query, "Score");
-            double order;
             string type = Board(board)[2];
-            int whole;
-            TimeSpan span;
-            if (type == "Int" && int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out whole))
+            double order = 0;
+            bool valid;
+            switch (type)
             {
-                order = whole;
+                case "Int":
+                    int whole;
+                    valid = int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out whole);
+                    order = whole;
+                    break;
+                case "Float":
+                    valid = double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out order);
+                    break;
+                default:
+                    TimeSpan span;
+                    valid = TimeSpan.TryParse(value, CultureInfo.InvariantCulture, out span);
+                    order = span.TotalSeconds;
+                    break;
             }
-            else if (type == "Float" && double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out order))
-            {
-            }
-            else if (type == "DateTime" && TimeSpan.TryParse(value, CultureInfo.InvariantCulture, out span))
-            {
-                order = span.TotalSeconds;
-            }
-            else
+            if (!valid)
             {
                 throw new ServiceException(InvalidScore, "The score " + value + " is not of the leaderboard's type " + type);
             }
