@@ -383,8 +383,9 @@ namespace ElviRix
             return Task.Run(async () =>
             {
                 ProcessResult result;
-                // Each player's ID is appended, and the entries are comma-joined as for accounts. An empty array sends an empty string, and a null
-                // array faults the operation because this runs outside the try.
+                // Each player's ID is appended, and the entries are comma-joined as for accounts.
+                // An empty array sends an empty string, and a null array faults the operation
+                // because this runs outside the try.
                 var stringBuilder = new StringBuilder();
                 for (int i = 0; i < players.Length; i++)
                 {

@@ -9,9 +9,7 @@ namespace Windows.Security.Cryptography
 {
     public enum BinaryStringEncoding
     {
-        Utf8,
-        Utf16LE,
-        Utf16BE
+        Utf8
     }
 
     public static class CryptographicBuffer
@@ -28,12 +26,12 @@ namespace Windows.Security.Cryptography
 
         public static IBuffer ConvertStringToBinary(string value, BinaryStringEncoding encoding)
         {
-            return new ByteBuffer(GetEncoding(encoding).GetBytes(value));
+            return new ByteBuffer(Encoding.UTF8.GetBytes(value));
         }
 
         public static string ConvertBinaryToString(BinaryStringEncoding encoding, IBuffer buffer)
         {
-            return GetEncoding(encoding).GetString(ToArray(buffer));
+            return Encoding.UTF8.GetString(ToArray(buffer));
         }
 
         public static string EncodeToHexString(IBuffer buffer)
@@ -54,19 +52,6 @@ namespace Windows.Security.Cryptography
         public static IBuffer DecodeFromBase64String(string value)
         {
             return new ByteBuffer(Convert.FromBase64String(value));
-        }
-
-        private static Encoding GetEncoding(BinaryStringEncoding encoding)
-        {
-            switch (encoding)
-            {
-                case BinaryStringEncoding.Utf16LE:
-                    return Encoding.Unicode;
-                case BinaryStringEncoding.Utf16BE:
-                    return Encoding.BigEndianUnicode;
-                default:
-                    return Encoding.UTF8;
-            }
         }
     }
 }
