@@ -61,23 +61,22 @@ namespace ElviRix
             return Task.Run(async () =>
                 {
 
-                    // Offset and Size are stored before validation, so a rejected negative value
-                    // still stays on the object and later CanNext uses it.
-                    Offset = offset;
-                    Size = pageSize;
-
                     if (Session == null)
                     {
                         throw new NullReferenceException(); ;
                     }
-                    if (Offset < 0)
+                    if (offset < 0)
                     {
                         throw new ArgumentException("offset must be greater than 0");
                     }
-                    if (Size < 0)
+                    if (pageSize < 0)
                     {
                         throw new ArgumentException("page_Size must be greater than 0");
                     }
+                    // Offset and Size are stored only after validation, so a rejected value
+                    // leaves the earlier paging and CanNext as they were.
+                    Offset = offset;
+                    Size = pageSize;
                     if (Session.IsValid)
                     {
                         ProcessResult result = null;

@@ -247,6 +247,8 @@ namespace ElviRix
 					if (Ret.ReturnValue && (FileName = Ret.Tag as string) != null && FileName.Trim() != "" && Photo != null)
 					{
 						ProcessResult UploadRet = await XImageManager.UploadXImage(FileName, Photo);
+						// A failed upload is what the caller gets.
+						Ret = UploadRet;
 						if (UploadRet.ReturnValue)
 						{
 							// After a successful upload, the session is queried again to refresh

@@ -92,7 +92,7 @@ namespace ElviRix.Service
             // IsOnline is sent only with a Time, so the two stay paired.
             if(achievement.Time != null)
             {
-                p_tran.Parameters.Add("Time", achievement.Time.ToString());
+                p_tran.Parameters.Add("Time", achievement.Time.Value.ToString(new CultureInfo("en-us")));
                 p_tran.Parameters.Add("IsOnline", achievement.IsOnline.ToString());
             }
 
@@ -210,9 +210,8 @@ namespace ElviRix.Service
                         achievement.Score = p_score;
                         if(p_time != null && p_time.Trim() != "")
                         {
-                            // Parsed with the current culture, unlike the Award reply, which uses
-                            // en-us.
-                            achievement.Time = System.Convert.ToDateTime(p_time);
+                            // Fixed en-us culture, as for the Award reply.
+                            achievement.Time = System.Convert.ToDateTime(p_time,new CultureInfo("en-us"));
                         }
                     }
                     

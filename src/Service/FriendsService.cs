@@ -152,8 +152,9 @@ namespace ElviRix.Service
                 ParseInfo.InnerException = ex;
             }
 
-            // With no Follow element the result carries no Tag and the player is left unchanged.
-            if (FollowState.HasValue == true)
+            // With no Follow element, or an error after it, the result carries no Tag and the
+            // player is left unchanged.
+            if (FollowState.HasValue == true && ParseInfo.ReturnValue)
             {
                 // FollowedPlayer is null when Tag was missing or not an IPlayer, so this line
                 // relies on the request methods always setting Tag.

@@ -496,9 +496,9 @@ namespace ElviRix.Service
                             item.Score = score;
                             if (null != EarnedTime && EarnedTime.Trim() != "")
                             {
-                                // The date is parsed with the current culture. Text that cannot be
+                                // The date is parsed with the en-us culture. Text that cannot be
                                 // parsed raises FormatException and ends the whole parse.
-                                item.Time = Convert.ToDateTime(EarnedTime);
+                                item.Time = Convert.ToDateTime(EarnedTime, new System.Globalization.CultureInfo("en-us"));
                             }
                         }
 

@@ -459,7 +459,7 @@ namespace ElviRix.Service
                             // A missing rating parses as 0, because Convert.ToSingle maps null to
                             // 0. Parsing uses the current culture, so a decimal separator the
                             // culture doesn't expect throws FormatException.
-                            score.UserRating = Convert.ToSingle(reader.GetAttribute("UersRating"));
+                            score.UserRating = Convert.ToSingle(reader.GetAttribute("UserRating"));
                             string rank = reader.GetAttribute("Rank");
                             // Rank is optional here. Without it the score keeps its default rank.
                             if (rank != null)

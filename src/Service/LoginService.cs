@@ -71,7 +71,7 @@ namespace ElviRix.Service
             {
                 transport.Parameters.Add("DeviceName", DeviceName);
             }
-            String DeviceFirmwareVersion = Utility.XLiveDeviceManager.GetDeviceName();
+            String DeviceFirmwareVersion = Utility.XLiveDeviceManager.GetDeviceFirmwareVersion();
             if (DeviceFirmwareVersion != null && DeviceFirmwareVersion.Trim() != "")
             {
                 transport.Parameters.Add("DeviceFirmwareVersion", DeviceFirmwareVersion);
@@ -510,11 +510,11 @@ namespace ElviRix.Service
                                 }
                                 else
                                 {
-                                    // CreateSession stores the untrimmed value. Other commands
+                                    // CreateSession stores the trimmed value. Other commands
                                     // compare the trimmed reply against the stored ID.
                                     if (Command == "Logon.CreateSession")
                                     {
-                                        session.ID = SessionID;
+                                        session.ID = SessionID.Trim();
                                     }
                                     else if (SessionID.Trim() != session.ID)
                                     {

@@ -427,7 +427,10 @@ namespace ElviRix.Service
                         {
                             // Like the achievements list, the per game list is reset only when a
                             // Games element appears in the reply.
-                            DeviceX.GameAchievement.Clear();
+                            lock (DeviceX.GameAchievement)
+                            {
+                                DeviceX.GameAchievement.Clear();
+                            }
                         }
                         else if (reader.Name == "Game")
                         {
@@ -446,7 +449,7 @@ namespace ElviRix.Service
                             gaTemp.Owner = DeviceX;
                             if (pUrl != null && pUrl.Trim() != "")
                                 gaTemp.Image = XImageManager.GetXImage(pUrl);
-                            lock (DeviceX.RencentAchievements)
+                            lock (DeviceX.GameAchievement)
                             {
                                 DeviceX.GameAchievement.Add(gaTemp);
                             }

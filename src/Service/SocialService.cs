@@ -118,7 +118,8 @@ namespace ElviRix.Service
                 // providers unchanged.
                 var list = dom.Element(XName.Get("ValidList")).Elements(XName.Get("Item")).Select(p => p);
                 var sns_Providers = new List<SocialNetworkProvider>();
-                List<SocialMemberContract> sns_Contracts = null;
+                // Stays empty when no item carries a MemberId, so earlier contracts are cleared.
+                List<SocialMemberContract> sns_Contracts = new List<SocialMemberContract>();
 
                 foreach (var item in list)
                 {
@@ -138,7 +139,6 @@ namespace ElviRix.Service
                     // that carry a MemberId.
                     if (memberId != null && session.CurrentPlayer != null && session.CurrentPlayer.IsAnonymous == false)
                     {
-                        if (sns_Contracts == null) sns_Contracts = new List<SocialMemberContract>();
                         SocialMemberContract sns_Contract = new SocialMemberContract(snsProvider, session.CurrentPlayer);
                         sns_Contract.MemberId = memberId.Value;
                         // DateTime.Parse uses the current culture and returns an unspecified kind

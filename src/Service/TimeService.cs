@@ -54,12 +54,14 @@ namespace ElviRix.Service
                     try
                     {
                         dom = XElement.Parse(ResultText);
-                        // For an Error reply, dom.Value is the concatenated child text, which
-                        // normally fails to convert, so the error branch below is rarely reached.
-                        DateTime time = Convert.ToDateTime(dom.Value);
-                        // Keeps the parsed ticks and only relabels the kind as UTC; no time-zone
-                        // conversion is applied, e.g. "08:00" stays 08:00 UTC.
-                        sync.UTCTime = new DateTime(time.Ticks, DateTimeKind.Utc);
+                        // An Error reply carries no time; the error branch below reads it.
+                        if (dom.Name != (XName)"Error")
+                        {
+                            DateTime time = Convert.ToDateTime(dom.Value);
+                            // Keeps the parsed ticks and only relabels the kind as UTC; no time-zone
+                            // conversion is applied, e.g. "08:00" stays 08:00 UTC.
+                            sync.UTCTime = new DateTime(time.Ticks, DateTimeKind.Utc);
+                        }
                     }
                     catch (Exception)
                     {

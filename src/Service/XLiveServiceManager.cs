@@ -19,6 +19,10 @@ namespace ElviRix.Service
         private static AnnouncementService m_AnnouncementService;
         private static SocialService socialService;
         private static TimeService timeService;
+        /// <summary>
+        /// Taken by every property below, so concurrent first reads build one instance only.
+        /// </summary>
+        private static readonly object m_Lock = new object();
         #endregion Private Fields
         #region Public Properies
         /// <summary>
@@ -28,40 +32,40 @@ namespace ElviRix.Service
         /// </summary>
         public static LoginService LoginService
         {
-            get { if (m_LoginService == null) { m_LoginService = new LoginService(); } return m_LoginService; }
+            get { lock (m_Lock) { if (m_LoginService == null) { m_LoginService = new LoginService(); } return m_LoginService; } }
         }
         public static LeaderboardService LeaderboardService
         {
-            get { if (m_LeaderboardService == null) { m_LeaderboardService = new LeaderboardService(); } return m_LeaderboardService; }
+            get { lock (m_Lock) { if (m_LeaderboardService == null) { m_LeaderboardService = new LeaderboardService(); } return m_LeaderboardService; } }
         }
         public static GameService GameService
         {
-            get { if (m_GameService == null) { m_GameService = new GameService(); } return m_GameService; }
+            get { lock (m_Lock) { if (m_GameService == null) { m_GameService = new GameService(); } return m_GameService; } }
         }
         public static AchievementService AchievementService
         {
-            get { if (m_AchievementService == null) { m_AchievementService = new AchievementService(); } return m_AchievementService; }
+            get { lock (m_Lock) { if (m_AchievementService == null) { m_AchievementService = new AchievementService(); } return m_AchievementService; } }
         }
         public static PlayerService PlayerService
         {
-            get { if (m_PlayerService == null) { m_PlayerService = new PlayerService(); } return m_PlayerService; }
+            get { lock (m_Lock) { if (m_PlayerService == null) { m_PlayerService = new PlayerService(); } return m_PlayerService; } }
         }
         public static FriendsService FriendsService
         {
-            get { if (m_FriendsService == null) { m_FriendsService = new FriendsService(); } return m_FriendsService; }
+            get { lock (m_Lock) { if (m_FriendsService == null) { m_FriendsService = new FriendsService(); } return m_FriendsService; } }
         }
 
         public static AnnouncementService AnnouncementService
         {
-            get { if (m_AnnouncementService == null) { m_AnnouncementService = new AnnouncementService(); } return m_AnnouncementService; }
+            get { lock (m_Lock) { if (m_AnnouncementService == null) { m_AnnouncementService = new AnnouncementService(); } return m_AnnouncementService; } }
         }
         public static SocialService SocialService
         {
-            get { if (socialService == null) { socialService = new SocialService(); } return socialService; }
+            get { lock (m_Lock) { if (socialService == null) { socialService = new SocialService(); } return socialService; } }
         }
         public static TimeService TimeService
         {
-            get { if(timeService == null) { timeService = new TimeService(); } return timeService; }
+            get { lock (m_Lock) { if(timeService == null) { timeService = new TimeService(); } return timeService; } }
         }
         #endregion
     }

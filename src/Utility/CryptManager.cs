@@ -11,7 +11,7 @@ namespace ElviRix.Utility
     class CryptManager
     {
         #region Private Fields
-        private static uint KeySize = 1024;
+        private static uint KeySize = 2048;
         private static AsymmetricKeyAlgorithmProvider Algorithm;
         private static CryptographicKey keyPair;
         private static CryptographicKey keyPublic;
@@ -52,7 +52,7 @@ namespace ElviRix.Utility
                 Settings.SaveItem("blobOfPublicKey", CryptographicBuffer.EncodeToHexString(blobOfPublicKey));
                 Settings.SaveItem("blobOfKeyPair", CryptographicBuffer.EncodeToHexString(blobOfKeyPair));
                 // With RSA PKCS#1 v1.5 padding the plaintext may be at most the key size in bytes
-                // minus 11. For 1024 bits that is 128 - 11 = 117 UTF-8 bytes.
+                // minus 11. For 2048 bits that is 256 - 11 = 245 UTF-8 bytes.
                 IBuffer buffEncrypt = CryptographicEngine.Encrypt(keyPair, inputBuffer, null);
                 // The output is Base64, which is the format Decrypt expects as input.
                 return CryptographicBuffer.EncodeToBase64String(buffEncrypt);

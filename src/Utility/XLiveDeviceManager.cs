@@ -13,8 +13,12 @@ namespace ElviRix.Utility
         static void GetDeviceInformation()
         {
             var DeviceInformationTask = DeviceInformation.FindAllAsync(DeviceClass.All);
-            while (DeviceInformationTask.Status != Windows.Foundation.AsyncStatus.Completed)
+            while (DeviceInformationTask.Status == Windows.Foundation.AsyncStatus.Started)
             { }
+            if (DeviceInformationTask.Status != Windows.Foundation.AsyncStatus.Completed)
+            {
+                return;
+            }
             DeviceInformationCollection deviceInformationCollection = DeviceInformationTask.GetResults();
 
             foreach (DeviceInformation deviceInformation in deviceInformationCollection)

@@ -162,7 +162,7 @@ namespace XLiveServerStub
         public bool StorePhoto(string playerID, byte[] photo)
         {
             Account account = m_Accounts.FirstOrDefault(a => a.ID == playerID);
-            if (account == null)
+            if (account == null || photo.Length == 0)
             {
                 return false;
             }
@@ -477,7 +477,7 @@ namespace XLiveServerStub
         private static object[] AwardAttributes(Award award)
         {
             return new object[] { new XAttribute("EarnedOnline", award.Online ? "true" : "false"), new XAttribute("GameScore", award.GameScore ?? ""),
-                new XAttribute("EarnedDateTime", award.Time.ToString("s", CultureInfo.InvariantCulture)) };
+                new XAttribute("EarnedDateTime", award.Time.ToString(CultureInfo.GetCultureInfo("en-US"))) };
         }
 
         private Award FindAward(string gameID, string achievementID, string playerKey)
@@ -746,7 +746,7 @@ namespace XLiveServerStub
             XElement element = ScoreElement(score);
             element.Attribute("Type").Remove();
             element.Add(new XAttribute("type", player == null ? "Anonymous" : "Online"), new XAttribute("Comment", score.Comment),
-                new XAttribute("UersRating", score.Rating));
+                new XAttribute("UserRating", score.Rating));
             if (player != null)
             {
                 element.Add(new XAttribute("Anonymous", anonymous));

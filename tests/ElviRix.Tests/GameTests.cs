@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using ElviRix;
+using ElviRix.Service;
 using Xunit;
 
 namespace ElviRix.Tests
@@ -103,6 +104,10 @@ namespace ElviRix.Tests
 
             Assert.Equal(DateTimeKind.Utc, client.UTCTime.Kind);
             Assert.InRange(client.UTCTime, DateTime.UtcNow.AddSeconds(-5), DateTime.UtcNow.AddSeconds(1));
+            ProcessResult error = ServiceFixture.Reply(XLiveServiceManager.TimeService, client, "Tools.UtcNow",
+                "<Error><ErrorCode>10013</ErrorCode><ErrorMessage>Busy</ErrorMessage><Level>Error</Level></Error>");
+            Assert.Equal(10013, error.ErrorCode);
+            Assert.Equal("Busy", error.ErrorMessage);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using ElviRix;
@@ -154,6 +155,23 @@ namespace ElviRix.Tests
             Assert.True(item.IsOnline);
             Assert.Equal(time, item.Time);
             Assert.Equal(10007, (await new AchievementItem(session, "first-win") { LeaderboardId = "no-such-board", Score = "1" }.AwardAsync()).ErrorCode);
+        }
+
+        [Fact]
+        public async Task AwardDatesReadTheSameOnADayFirstDevice()
+        {
+            OpenXGame session = await ServiceFixture.LogonAsync("Sol");
+            DateTime time = new DateTime(2026, 1, 2, 3, 4, 5);
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            AchievementItem item = new AchievementItem(session, "first-win") { Time = time };
+
+            Assert.True((await item.AwardAsync()).ReturnValue);
+            Assert.Equal(time, item.Time);
+            item.Time = null;
+            Assert.True((await item.GetProfileAsync()).ReturnValue);
+            Assert.Equal(time, item.Time);
+            Assert.True((await session.Achievements.GetAchievementsAsync(0, 1)).ReturnValue);
+            Assert.Equal(time, session.Achievements.Achievements[0].Time);
         }
 
         [Fact]

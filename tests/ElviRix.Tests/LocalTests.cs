@@ -29,6 +29,7 @@ namespace ElviRix.Tests
             OnlinePlayer3 player = new OnlinePlayer3(XLiveGameManager2.CreateSession("key"), "ann", "secret1", "");
 
             Assert.NotEqual("secret1", player.Password);
+            Assert.Equal(256, Convert.FromBase64String(player.Password).Length);
             Assert.Equal("secret1", CryptManager.Decrypt(player.Password));
             CryptManager.Encrypt("another password");
             Assert.Equal("secret1", CryptManager.Decrypt(player.Password));

@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using ElviRix;
+using ElviRix.Service;
 using Windows.Storage;
 using XLiveServerStub;
 using Xunit;
@@ -50,6 +51,20 @@ namespace ElviRix.Tests
             Assert.True((await session.CurrentPlayer.CreateAccountAsync(name, "pw-" + name, title)).ReturnValue);
             Assert.True((await session.CurrentPlayer.LogonAsync(name, "pw-" + name, saved)).ReturnValue);
             return session;
+        }
+
+        /// <summary>
+        /// Hands a reply to the parser that the service registered for the command, as a request
+        /// does when the reply arrives.
+        /// </summary>
+        internal static ProcessResult Reply(XLiveService service, IAsyncObject sender, string command, string reply)
+        {
+            XLiveTransport transport = XLiveTransport.Create(service);
+            transport.Sender = sender;
+            transport.Command = command;
+            ProcessResult result = null;
+            service.ProcessResult(transport, ref result, reply);
+            return result;
         }
 
         /// <summary>

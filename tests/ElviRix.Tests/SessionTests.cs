@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using ElviRix;
+using ElviRix.Service;
 using ElviRix.Utility;
 using Windows.Security.Cryptography;
 using Xunit;
@@ -34,6 +35,17 @@ namespace ElviRix.Tests
             Assert.Equal(2, session.SNSProviders.Count());
             Assert.Equal(session.GameID, session.Profile.ID);
             Assert.Equal(new[] { "high-score", "accuracy", "best-time" }, session.LeaderboardProfiles.Select(p => p.ID));
+        }
+
+        [Fact]
+        public void ASessionIDAmidWhitespaceIsKeptTrimmed()
+        {
+            OpenXGame session = XLiveGameManager2.CreateSession("key");
+            string reply = "<GameSession GameID=\"g\" State=\"1\" Timeout=\"60\">\n  s-1\n</GameSession>";
+
+            Assert.True(ServiceFixture.Reply(XLiveServiceManager.LoginService, session, "Logon.CreateSession", reply).ReturnValue);
+            Assert.Equal("s-1", session.ID);
+            Assert.True(ServiceFixture.Reply(XLiveServiceManager.LoginService, session, "Logon.QuerySession", reply).ReturnValue);
         }
 
         [Fact]
@@ -147,6 +159,7 @@ namespace ElviRix.Tests
             Assert.True(result.ReturnValue, result.ErrorMessage);
             Assert.Equal("http://api.playernet.example/photo/" + session.CurrentPlayer.ID, session.CurrentPlayer.Photo.Url.ToString());
             Assert.Equal(photo, await new HttpClient().GetByteArrayAsync(session.CurrentPlayer.Photo.Url));
+            Assert.False((await session.CurrentPlayer.UploadPhotoAsync(CryptographicBuffer.CreateFromByteArray(new byte[0]))).ReturnValue);
         }
     }
 }
