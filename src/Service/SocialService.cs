@@ -163,8 +163,7 @@ namespace ElviRix.Service
                 }
 
                 //导入到player
-                if (sns_Contracts != null
-                    && session.CurrentPlayer != null)
+                if (session.CurrentPlayer != null)
                 {
                     lock (session.CurrentPlayer.WritableSNSContracts)
                     {
