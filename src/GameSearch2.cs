@@ -99,7 +99,7 @@ namespace ElviRix
                     else
                     {
                         // An invalid session yields error result 4103 without calling the service.
-                        return ErrorHandler.MakeErrorResult(4103);
+                        return ErrorHandler.MakeErrorResult(ErrorHandler.GAME_SESSION_INVALID);
                     }
                 }
                 ).AsAsyncOperation();
@@ -121,7 +121,7 @@ namespace ElviRix
                     }
                     else
                     {
-                        return ErrorHandler.MakeErrorResult(4103);
+                        return ErrorHandler.MakeErrorResult(ErrorHandler.GAME_SESSION_INVALID);
                     }
                 }
                 ).AsAsyncOperation();

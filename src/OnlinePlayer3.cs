@@ -514,7 +514,7 @@ namespace ElviRix
                 
                 if (IsAnonymous)
                 {
-                   return ErrorHandler.MakeErrorResult(5636);
+                   return ErrorHandler.MakeErrorResult(ErrorHandler.CAN_NOT_FOLLOW_WITH_ANONYMOUS);
                 }
 
                 // Sends this player together with the given player to the service.
@@ -536,7 +536,7 @@ namespace ElviRix
 
                 if (IsAnonymous)
                 {
-                    return ErrorHandler.MakeErrorResult(5636);
+                    return ErrorHandler.MakeErrorResult(ErrorHandler.CAN_NOT_FOLLOW_WITH_ANONYMOUS);
                 }
 
                 Ret = await XLiveServiceManager.FriendsService.RemoveFollowAsync(this, CurrentPlayer);
@@ -557,7 +557,7 @@ namespace ElviRix
 
                 if (IsAnonymous)
                 {
-                    return ErrorHandler.MakeErrorResult(5636);
+                    return ErrorHandler.MakeErrorResult(ErrorHandler.CAN_NOT_FOLLOW_WITH_ANONYMOUS);
                 }
 
                 Ret = await XLiveServiceManager.FriendsService.ShowFollowAsync(this, CurrentPlayer);

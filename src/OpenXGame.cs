@@ -216,7 +216,7 @@ namespace ElviRix
           }
           else
           {
-            return ErrorHandler.MakeErrorResult(4103);
+            return ErrorHandler.MakeErrorResult(ErrorHandler.GAME_SESSION_INVALID);
           }
         }
         catch (Exception e)
@@ -243,7 +243,7 @@ namespace ElviRix
           }
           else
           {
-            return ErrorHandler.MakeErrorResult(4103);
+            return ErrorHandler.MakeErrorResult(ErrorHandler.GAME_SESSION_INVALID);
           }
         }
         catch (Exception e)
@@ -298,7 +298,7 @@ namespace ElviRix
           }
           else
           {
-            return ErrorHandler.MakeErrorResult(4103);
+            return ErrorHandler.MakeErrorResult(ErrorHandler.GAME_SESSION_INVALID);
           }
         }
         catch (Exception e)
@@ -325,7 +325,7 @@ namespace ElviRix
           }
           else
           {
-            return ErrorHandler.MakeErrorResult(4103);
+            return ErrorHandler.MakeErrorResult(ErrorHandler.GAME_SESSION_INVALID);
           }
         }
         catch (Exception e)
@@ -352,7 +352,7 @@ namespace ElviRix
           }
           else
           {
-            return ErrorHandler.MakeErrorResult(4103);
+            return ErrorHandler.MakeErrorResult(ErrorHandler.GAME_SESSION_INVALID);
           }
         }
         catch (Exception e)
@@ -380,7 +380,7 @@ namespace ElviRix
           }
           else
           {
-            return ErrorHandler.MakeErrorResult(4103);
+            return ErrorHandler.MakeErrorResult(ErrorHandler.GAME_SESSION_INVALID);
           }
         }
         catch (Exception e)

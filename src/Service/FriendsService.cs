@@ -79,13 +79,13 @@ namespace ElviRix.Service
             string XmlResponse = Target as string;
             if (XmlResponse == null)
             {
-                ParseInfo = ErrorHandler.MakeErrorResult(4097);
+                ParseInfo = ErrorHandler.MakeErrorResult(ErrorHandler.XML_FORMAT_ERROR);
                 return ParseInfo;
             }
             OnlinePlayer3 Sender = Transport.Sender as OnlinePlayer3;
             if (Sender == null)
             {
-                ParseInfo = ErrorHandler.MakeErrorResult(5632);
+                ParseInfo = ErrorHandler.MakeErrorResult(ErrorHandler.NEWS_CAN_NOT_GET_PLAYER);
                 return ParseInfo;
             }
             IPlayer FollowedPlayer = null;
@@ -126,7 +126,7 @@ namespace ElviRix.Service
                         // becomes an error result and never an undefined enum value.
                         if (FollowStatesValue < 0 || FollowStatesValue >= 4)
                         {
-                            ParseInfo = ErrorHandler.MakeErrorResult(5633);
+                            ParseInfo = ErrorHandler.MakeErrorResult(ErrorHandler.PLAYER_STATUS_IS_INVALID);
                             return ParseInfo;
                         }
                         FollowState = (InternalFollowState)FollowStatesValue;
@@ -135,19 +135,19 @@ namespace ElviRix.Service
             }
             catch (XmlException xmlE)
             {
-                ParseInfo = ErrorHandler.MakeErrorResult(4096);
+                ParseInfo = ErrorHandler.MakeErrorResult(ErrorHandler.XML_DOCUMENT_ERROR);
                 ParseInfo.ErrorMessage = xmlE.Message;
                 ParseInfo.InnerException = xmlE;
             }
             catch (FormatException formatE)
             {
-                ParseInfo = ErrorHandler.MakeErrorResult(4105);
+                ParseInfo = ErrorHandler.MakeErrorResult(ErrorHandler.FORMAT_ERROR);
                 ParseInfo.ErrorMessage = formatE.Message;
                 ParseInfo.InnerException = formatE;
             }
             catch (Exception ex)
             {
-                ParseInfo = ErrorHandler.MakeErrorResult(4104);
+                ParseInfo = ErrorHandler.MakeErrorResult(ErrorHandler.NORMAL_ERROR);
                 ParseInfo.ErrorMessage = ex.Message;
                 ParseInfo.InnerException = ex;
             }

@@ -178,7 +178,7 @@ namespace ElviRix.Service
             }
             catch (Exception)
             {
-                result = ErrorHandler.MakeErrorResult(6401);
+                result = ErrorHandler.MakeErrorResult(ErrorHandler.SNS_CAN_NOT_GET_PROVIDERS);
                 session.SetSocialProvidersStatus(RequestState.RequestFailed);
             }
 
@@ -264,7 +264,7 @@ namespace ElviRix.Service
             catch(Exception)
             {
                 // Partial updates made before the exception are not rolled back.
-                result = ErrorHandler.MakeErrorResult(4371);
+                result = ErrorHandler.MakeErrorResult(ErrorHandler.SNS_CAN_NOT_GET_LOGIN_RESULT);
             }
             return result;
         }
