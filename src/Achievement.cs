@@ -56,12 +56,12 @@ namespace ElviRix
         /// </summary>
         public IAsyncOperation<ProcessResult> AwardAsync()
         {
-            return Task.Run<ProcessResult>(new Func<Task<ProcessResult>>(this.AwardCoreAsync)).AsAsyncOperation();
+            return Task.Run(this.AwardCoreAsync).AsAsyncOperation();
         }
 
         public IAsyncOperation<ProcessResult> GetProfileAsync()
         {
-            return Task.Run<ProcessResult>(new Func<Task<ProcessResult>>(this.GetProfileCoreAsync)).AsAsyncOperation();
+            return Task.Run(this.GetProfileCoreAsync).AsAsyncOperation();
         }
 
         /// <summary>

@@ -63,7 +63,7 @@ namespace ElviRix
 
                     if (Session == null)
                     {
-                        throw new NullReferenceException(); ;
+                        throw new NullReferenceException();
                     }
                     if (offset < 0)
                     {
@@ -110,7 +110,7 @@ namespace ElviRix
                 {
                     if (Session == null)
                     {
-                        throw new NullReferenceException(); ;
+                        throw new NullReferenceException();
                     }
                     if (Session.IsValid)
                     {

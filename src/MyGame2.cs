@@ -38,7 +38,7 @@ namespace ElviRix
 
         public IAsyncOperation<ProcessResult> GetProfileAsync()
         {
-            return Task.Run<ProcessResult>(new Func<Task<ProcessResult>>(this.GetProfileCoreAsync)).AsAsyncOperation();
+            return Task.Run(this.GetProfileCoreAsync).AsAsyncOperation();
         }
 
         /// <summary>

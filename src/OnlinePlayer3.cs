@@ -13,7 +13,7 @@ using Windows.Storage.Streams;
 namespace ElviRix
 {
     [Windows.Foundation.Metadata.Activatable(typeof(IMyPlayerFactory), 589826u)]
-    [Windows.Foundation.Metadata.Version((uint)589826)]
+    [Windows.Foundation.Metadata.Version(589826u)]
     internal sealed partial class OnlinePlayer3 : IPlayer, IAsyncObject, IMyPlayerClass
 	{
         private InternalFollowState m_FollowState;
@@ -384,7 +384,7 @@ namespace ElviRix
         public SocialMemberContract GetSNSContractAsync(SocialNetworkProvider provider)
         {
             SocialMemberContract Ret = null;
-            if (IsAnonymous || SNSContracts.AsEnumerable().Count() <= 0)
+            if (IsAnonymous || SNSContracts.Count() <= 0)
             {
                 return null;
             }

@@ -157,7 +157,7 @@ namespace ElviRix
         {
           // The session must be created first, because the later calls check IsValid and return an
           // error result while the ID is still empty.
-          result = await ElviRix.Service.XLiveServiceManager.LoginService.CreateGameSessionAsync(this, this.SecretKey) as ProcessResult;
+          result = await ElviRix.Service.XLiveServiceManager.LoginService.CreateGameSessionAsync(this, this.SecretKey);
           // Each step runs only if the one before it succeeded. The first failing result is
           // returned as it stands; if every step succeeds, the caller gets the session-creation
           // result.
@@ -172,17 +172,17 @@ namespace ElviRix
                 ProcessResult identities = await GetLeaderboardIdentityAsync();
                 if (identities.ReturnValue == false)
                 {
-                  return identities as ProcessResult;
+                  return identities;
                 }
               }
               else
               {
-                return profiles as ProcessResult;
+                return profiles;
               }
             }
             else
             {
-              return lrx as ProcessResult;
+              return lrx;
             }
           }
         }
@@ -195,7 +195,7 @@ namespace ElviRix
           result.ErrorMessage = e.Message;
           result.InnerException = e;
         }
-        return result as ProcessResult;
+        return result;
       }).AsAsyncOperation();
     }
 
@@ -212,7 +212,7 @@ namespace ElviRix
           // No request is sent without a session ID; an error result is returned instead.
           if (this.IsValid)
           {
-            result = await ElviRix.Service.XLiveServiceManager.LoginService.CloseGameSessionAsync(this) as ProcessResult;
+            result = await ElviRix.Service.XLiveServiceManager.LoginService.CloseGameSessionAsync(this);
           }
           else
           {
@@ -226,7 +226,7 @@ namespace ElviRix
           result.ErrorMessage = e.Message;
           result.InnerException = e;
         }
-        return result as ProcessResult;
+        return result;
       }).AsAsyncOperation();
     }
 
@@ -239,7 +239,7 @@ namespace ElviRix
         {
           if (this.IsValid)
           {
-            result = await ElviRix.Service.XLiveServiceManager.LoginService.QuerySessionAsync(this) as ProcessResult;
+            result = await ElviRix.Service.XLiveServiceManager.LoginService.QuerySessionAsync(this);
           }
           else
           {
@@ -253,7 +253,7 @@ namespace ElviRix
           result.ErrorMessage = e.Message;
           result.InnerException = e;
         }
-        return result as ProcessResult;
+        return result;
       }).AsAsyncOperation();
     }
 
@@ -294,7 +294,7 @@ namespace ElviRix
         {
           if (this.IsValid)
           {
-            result = await ElviRix.Service.XLiveServiceManager.GameService.GetLeaderboardIdentityAsync(this) as ProcessResult;
+            result = await ElviRix.Service.XLiveServiceManager.GameService.GetLeaderboardIdentityAsync(this);
           }
           else
           {
@@ -308,7 +308,7 @@ namespace ElviRix
           result.ErrorMessage = e.Message;
           result.InnerException = e;
         }
-        return result as ProcessResult;
+        return result;
       }).AsAsyncOperation();
     }
 
@@ -321,7 +321,7 @@ namespace ElviRix
         {
           if (this.IsValid)
           {
-            result = await ElviRix.Service.XLiveServiceManager.GameService.GetOnlinePlayerAsync(this) as ProcessResult;
+            result = await ElviRix.Service.XLiveServiceManager.GameService.GetOnlinePlayerAsync(this);
           }
           else
           {
@@ -335,7 +335,7 @@ namespace ElviRix
           result.ErrorMessage = e.Message;
           result.InnerException = e;
         }
-        return result as ProcessResult;
+        return result;
       }).AsAsyncOperation();
     }
 
@@ -348,7 +348,7 @@ namespace ElviRix
         {
           if (this.IsValid)
           {
-            result = await ElviRix.Service.XLiveServiceManager.SocialService.GetSocialProvidersAsync(this) as ProcessResult;
+            result = await ElviRix.Service.XLiveServiceManager.SocialService.GetSocialProvidersAsync(this);
           }
           else
           {
@@ -362,7 +362,7 @@ namespace ElviRix
           result.ErrorMessage = e.Message;
           result.InnerException = e;
         }
-        return result as ProcessResult;
+        return result;
       }).AsAsyncOperation();
 
     }
@@ -376,7 +376,7 @@ namespace ElviRix
         {
           if (this.IsValid)
           {
-            result = await ElviRix.Service.XLiveServiceManager.GameService.GetProfileAsync(this) as ProcessResult;
+            result = await ElviRix.Service.XLiveServiceManager.GameService.GetProfileAsync(this);
           }
           else
           {
@@ -390,7 +390,7 @@ namespace ElviRix
           result.ErrorMessage = e.Message;
           result.InnerException = e;
         }
-        return result as ProcessResult;
+        return result;
       }).AsAsyncOperation();
     }
 
@@ -399,7 +399,7 @@ namespace ElviRix
       get
       {
         // An ID made only of whitespace counts as having no session.
-        return this.ID != null && this.ID.Trim() != "" ? true : false;
+        return this.ID != null && this.ID.Trim() != "";
       }
     }
 

@@ -286,9 +286,7 @@ namespace ElviRix.Service
         /// </summary>
         public async Task<ProcessResult> GetGameCategoriesAsync(GameSearch2 search)
         {
-            // The cast assumes XLiveTransport.Create returns a RESTTransport. Any other transport
-            // type throws InvalidCastException here.
-            RESTTransport repo = (RESTTransport)XLiveTransport.Create(this);
+            XLiveTransport repo = XLiveTransport.Create(this);
             repo.Sender = search;
             repo.Command = "Game.GetCategory";
             // Unlike the other requests, search and its Session are not checked before use here.
@@ -465,9 +463,9 @@ namespace ElviRix.Service
                         string sIsSecret = reader.GetAttribute("IsSecret");
                         // The flag is compared case-insensitively, so "True" and "TRUE" both
                         // count. A missing attribute or any other value means false.
-                        bool IsSecret = ((null != sIsSecret && sIsSecret.ToLower() == "true") ? true : false);
+                        bool IsSecret = (null != sIsSecret && sIsSecret.ToLower() == "true");
                         string sIsEarned = reader.GetAttribute("IsEarned");
-                        bool IsEarned = ((null != sIsEarned && sIsEarned.ToLower() == "true") ? true : false);
+                        bool IsEarned = (null != sIsEarned && sIsEarned.ToLower() == "true");
                         string imageUrl = reader.GetAttribute("ImageUrl");
                         // A missing Point attribute gives 0, because Convert.ToInt32(null) returns
                         // 0. Text that is not a number raises FormatException.

@@ -416,7 +416,7 @@ namespace ElviRix.Service
                             string pUrl = reader.GetAttribute("ImageUrl");
                             // A missing Point attribute converts to 0.
                             int aPoint = Convert.ToInt32(reader.GetAttribute("Point"));
-                            AchievementItem temp = new AchievementItem(aID, aTitle, aDesc, Convert.ToInt32(aPoint));
+                            AchievementItem temp = new AchievementItem(aID, aTitle, aDesc, aPoint);
                             if (pUrl != null && pUrl.Trim() != "")
                                 temp.Image = XImageManager.GetXImage(pUrl);
                             temp.IsEarned = isEar;

@@ -103,11 +103,11 @@ namespace ElviRix.Service
 
             // An Error root carries ErrorCode, ErrorMessage and Level; a missing child or a
             // non-numeric code throws here, outside any catch.
-            if (dom.Name == XName.Get("Error"))
+            if (dom.Name == "Error")
             {
-                result.ErrorCode = Int32.Parse(dom.Element(XName.Get("ErrorCode")).Value);
-                result.ErrorMessage = dom.Element(XName.Get("ErrorMessage")).Value;
-                result.Level = dom.Element(XName.Get("Level")).Value;
+                result.ErrorCode = Int32.Parse(dom.Element("ErrorCode").Value);
+                result.ErrorMessage = dom.Element("ErrorMessage").Value;
+                result.Level = dom.Element("Level").Value;
                 session.SetSocialProvidersStatus(RequestState.RequestFailed);
                 return result;
             }
@@ -116,7 +116,7 @@ namespace ElviRix.Service
             {
                 // A missing ValidList throws and is caught below as error 6401, leaving the cached
                 // providers unchanged.
-                var list = dom.Element(XName.Get("ValidList")).Elements(XName.Get("Item")).Select(p => p);
+                var list = dom.Element("ValidList").Elements("Item");
                 var sns_Providers = new List<SocialNetworkProvider>();
                 // Stays empty when no item carries a MemberId, so earlier contracts are cleared.
                 List<SocialMemberContract> sns_Contracts = new List<SocialMemberContract>();
@@ -127,14 +127,14 @@ namespace ElviRix.Service
 
                     // Every listed child is required; one missing element aborts the whole list,
                     // so no partial provider set is ever stored.
-                    snsProvider.ID = item.Element(XName.Get("ProviderId")).Value;
-                    snsProvider.Name = item.Element(XName.Get("Name")).Value;
-                    snsProvider.Logo = item.Element(XName.Get("Logo")).Value;
-                    snsProvider.LoginUrl = item.Element(XName.Get("LoginUrl")).Value;
-                    snsProvider.Url = item.Element(XName.Get("Url")).Value;
+                    snsProvider.ID = item.Element("ProviderId").Value;
+                    snsProvider.Name = item.Element("Name").Value;
+                    snsProvider.Logo = item.Element("Logo").Value;
+                    snsProvider.LoginUrl = item.Element("LoginUrl").Value;
+                    snsProvider.Url = item.Element("Url").Value;
                     sns_Providers.Add(snsProvider);
 
-                    var memberId = item.Element(XName.Get("MemberId"));
+                    var memberId = item.Element("MemberId");
                     // Contracts are only built for a known non-anonymous player and only for items
                     // that carry a MemberId.
                     if (memberId != null && session.CurrentPlayer != null && session.CurrentPlayer.IsAnonymous == false)
@@ -143,11 +143,11 @@ namespace ElviRix.Service
                         sns_Contract.MemberId = memberId.Value;
                         // DateTime.Parse uses the current culture and returns an unspecified kind
                         // despite the UTC name.
-                        sns_Contract.TokenExpireTimeUTC = DateTime.Parse(item.Element(XName.Get("TokenExpireTimeUTC")).Value);
+                        sns_Contract.TokenExpireTimeUTC = DateTime.Parse(item.Element("TokenExpireTimeUTC").Value);
                         // Case-insensitive, so "facebook" and "Facebook" both map to the same
                         // LoginMode value.
-                        sns_Contract.Type = (LoginMode)Enum.Parse(typeof(LoginMode), item.Element(XName.Get("ExtensionType")).Value, true);
-                        sns_Contract.CreateTime = DateTime.Parse(item.Element(XName.Get("CreateTime")).Value);
+                        sns_Contract.Type = (LoginMode)Enum.Parse(typeof(LoginMode), item.Element("ExtensionType").Value, true);
+                        sns_Contract.CreateTime = DateTime.Parse(item.Element("CreateTime").Value);
                         sns_Contracts.Add(sns_Contract);
                     }
                 }
@@ -207,11 +207,11 @@ namespace ElviRix.Service
                 result = ErrorHandler.MakeErrorResult((int)ErrorCodeValue.SystemParsingFailed);
                 return result;
             }
-            if (dom.Name == (XName)"Error")
+            if (dom.Name == "Error")
             {
-                result.ErrorCode = Int32.Parse(dom.Element(XName.Get("ErrorCode")).Value);
-                result.ErrorMessage = dom.Element(XName.Get("ErrorMessage")).Value;
-                result.Level = dom.Element(XName.Get("Level")).Value;
+                result.ErrorCode = Int32.Parse(dom.Element("ErrorCode").Value);
+                result.ErrorMessage = dom.Element("ErrorMessage").Value;
+                result.Level = dom.Element("Level").Value;
                 return result;
             }
 
@@ -221,35 +221,35 @@ namespace ElviRix.Service
 
             try
             {
-                var list = dom.Elements().Select(l => l);
+                var list = dom.Elements();
                 foreach (var item in list)
                 {
                     // update session attribute
-                    if (item.Name == XName.Get("GameSession"))
+                    if (item.Name == "GameSession")
                     {
-                        player.CurrentSession.States = (ServiceState)Enum.Parse(typeof(ServiceState), item.Attribute(XName.Get("State")).Value, true);
+                        player.CurrentSession.States = (ServiceState)Enum.Parse(typeof(ServiceState), item.Attribute("State").Value, true);
                         // Timeout must be an integer text; the unit is whatever the server sends.
-                        player.CurrentSession.TimeOut = Int64.Parse(item.Attribute(XName.Get("Timeout")).Value);
+                        player.CurrentSession.TimeOut = Int64.Parse(item.Attribute("Timeout").Value);
                     }
 
                     // update player information
-                    if (item.Name == XName.Get("Owner"))
+                    if (item.Name == "Owner")
                     {
-                        player.ID = item.Attribute(XName.Get("ID")).Value;
-                        player.AccountName = item.Attribute(XName.Get("AccountName")).Value;
-                        player.PlayerTicket = item.Attribute(XName.Get("PlayerTicket")).Value;
-                        player.Title = item.Attribute(XName.Get("Title")).Value;
+                        player.ID = item.Attribute("ID").Value;
+                        player.AccountName = item.Attribute("AccountName").Value;
+                        player.PlayerTicket = item.Attribute("PlayerTicket").Value;
+                        player.Title = item.Attribute("Title").Value;
                         player.FeatureStates = ServiceState.Active;
                         // PhotoUrl is a required attribute; only its empty value is tolerated, and
                         // then the existing photo is kept.
-                        var photoUrl = item.Attribute(XName.Get("PhotoUrl")).Value;
+                        var photoUrl = item.Attribute("PhotoUrl").Value;
                         if (!string.IsNullOrEmpty(photoUrl))
                         {
                             player.Photo = XImageManager.GetXImage(photoUrl);
                         }
                     }
 
-                    if(item.Name == XName.Get("Token"))
+                    if(item.Name == "Token")
                     {
                         player.SocialLoginSucessToken = item.Value;
                         // Persisted in local settings so the token survives app restarts, under

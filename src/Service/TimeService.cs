@@ -55,7 +55,7 @@ namespace ElviRix.Service
                     {
                         dom = XElement.Parse(ResultText);
                         // An Error reply carries no time; the error branch below reads it.
-                        if (dom.Name != (XName)"Error")
+                        if (dom.Name != "Error")
                         {
                             DateTime time = Convert.ToDateTime(dom.Value);
                             // Keeps the parsed ticks and only relabels the kind as UTC; no time-zone
@@ -69,11 +69,11 @@ namespace ElviRix.Service
                         return result;
                     }
 
-                    if (dom.Name == (XName)"Error")
+                    if (dom.Name == "Error")
                     {
-                        result.ErrorCode = Int32.Parse(dom.Element(XName.Get("ErrorCode")).Value);
-                        result.ErrorMessage = dom.Element(XName.Get("ErrorMessage")).Value;
-                        result.Level = dom.Element(XName.Get("Level")).Value;
+                        result.ErrorCode = Int32.Parse(dom.Element("ErrorCode").Value);
+                        result.ErrorMessage = dom.Element("ErrorMessage").Value;
+                        result.Level = dom.Element("Level").Value;
                     }
                 }
             }
