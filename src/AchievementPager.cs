@@ -45,24 +45,24 @@ namespace ElviRix
                     return ErrorHandler.MakeErrorResult(ErrorHandler.XOSError.ErrorClosedSession);
                 }
 
-                ProcessResult GameAchievements = null;
+                ProcessResult result = null;
 
                 // Any exception from the service call becomes a ProcessResult carrying its HResult
                 // and message, so callers never see a faulted operation here.
                 try
                 {
-                    GameAchievements = await XLiveServiceManager.GameService.GetAchievementsAsync(this, GameID, Owner);
+                    result = await XLiveServiceManager.GameService.GetAchievementsAsync(this, GameID, Owner);
                 }
                 catch (Exception e)
                 {
-                    GameAchievements = new ProcessResult
+                    result = new ProcessResult
                     {
                         ErrorCode = e.HResult,
                         ErrorMessage = e.Message,
                         InnerException = e
                     };
                 }
-                return GameAchievements;
+                return result;
             }).AsAsyncOperation();
         }
         public IAsyncOperation<ProcessResult> GetAchievementsAsync(int offset, int pageSize)

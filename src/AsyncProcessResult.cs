@@ -41,11 +41,11 @@ namespace ElviRix
                 // instance, both equivalent.
                 if (ProcessResult.m_SuccessResult == null)
                 {
-                    ProcessResult m_SuccessResult = new ProcessResult();
-                    m_SuccessResult.ErrorMessage = "";
-                    m_SuccessResult.ErrorCode = 0;
-                    m_SuccessResult.InnerException = null;
-                    ProcessResult.m_SuccessResult = m_SuccessResult;
+                    ProcessResult result = new ProcessResult();
+                    result.ErrorMessage = "";
+                    result.ErrorCode = 0;
+                    result.InnerException = null;
+                    ProcessResult.m_SuccessResult = result;
                 }
                 return ProcessResult.m_SuccessResult;
             }

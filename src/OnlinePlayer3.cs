@@ -500,14 +500,14 @@ namespace ElviRix
                 return m_SNSContracts.AsEnumerable();
             }
         }
-        public IAsyncOperation<ProcessResult> AddFollowAsync(IPlayer CurrentPlayer)
+        public IAsyncOperation<ProcessResult> AddFollowAsync(IPlayer FollowPlayer)
         {
             return Task.Run(async () =>
             {
                 ProcessResult Ret;
                 // A null player faults the operation. An anonymous player gets error 5636 without
                 // contacting the service.
-                if (CurrentPlayer == null)
+                if (FollowPlayer == null)
                 {
                     throw new NullReferenceException("Current Player of Game Session can not be null or Anonymous player");
                 }
@@ -518,18 +518,18 @@ namespace ElviRix
                 }
 
                 // Sends this player together with the given player to the service.
-                Ret = await XLiveServiceManager.FriendsService.AddFollowAsync(this, CurrentPlayer);
+                Ret = await XLiveServiceManager.FriendsService.AddFollowAsync(this, FollowPlayer);
                 return Ret;
             }).AsAsyncOperation();
         }
-        public IAsyncOperation<ProcessResult> RemoveFollowAsync(IPlayer CurrentPlayer)
+        public IAsyncOperation<ProcessResult> RemoveFollowAsync(IPlayer FollowPlayer)
         {
             return Task.Run(async () =>
             {
                 ProcessResult Ret;
                 // Same checks as AddFollowAsync: null faults the operation, and an anonymous
                 // player gets error 5636.
-                if (CurrentPlayer == null)
+                if (FollowPlayer == null)
                 {
                     throw new NullReferenceException("Current Player of Game Session can not be null or Anonymous player");
                 }
@@ -539,18 +539,18 @@ namespace ElviRix
                     return ErrorHandler.MakeErrorResult(ErrorHandler.CAN_NOT_FOLLOW_WITH_ANONYMOUS);
                 }
 
-                Ret = await XLiveServiceManager.FriendsService.RemoveFollowAsync(this, CurrentPlayer);
+                Ret = await XLiveServiceManager.FriendsService.RemoveFollowAsync(this, FollowPlayer);
                 return Ret;
             }).AsAsyncOperation();
         }
-        public IAsyncOperation<ProcessResult> ShowFollowAsync(IPlayer CurrentPlayer)
+        public IAsyncOperation<ProcessResult> ShowFollowAsync(IPlayer FollowPlayer)
         {
             return Task.Run(async () =>
             {
                 ProcessResult Ret;
                 // Same checks as AddFollowAsync: null faults the operation, and an anonymous
                 // player gets error 5636.
-                if (CurrentPlayer == null)
+                if (FollowPlayer == null)
                 {
                     throw new NullReferenceException("Current Player of Game Session can not be null or Anonymous player");
                 }
@@ -560,7 +560,7 @@ namespace ElviRix
                     return ErrorHandler.MakeErrorResult(ErrorHandler.CAN_NOT_FOLLOW_WITH_ANONYMOUS);
                 }
 
-                Ret = await XLiveServiceManager.FriendsService.ShowFollowAsync(this, CurrentPlayer);
+                Ret = await XLiveServiceManager.FriendsService.ShowFollowAsync(this, FollowPlayer);
                 return Ret;
             }).AsAsyncOperation();
         }

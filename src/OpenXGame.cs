@@ -163,8 +163,8 @@ namespace ElviRix
           // result.
           if (result.ReturnValue)
           {
-            ProcessResult lrx = await GetSocialProvidersAsync();
-            if (lrx.ReturnValue)
+            ProcessResult providers = await GetSocialProvidersAsync();
+            if (providers.ReturnValue)
             {
               ProcessResult profiles = await GetProfileAsync();
               if (profiles.ReturnValue)
@@ -182,7 +182,7 @@ namespace ElviRix
             }
             else
             {
-              return lrx;
+              return providers;
             }
           }
         }

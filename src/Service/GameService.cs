@@ -286,12 +286,12 @@ namespace ElviRix.Service
         /// </summary>
         public async Task<ProcessResult> GetGameCategoriesAsync(GameSearch2 search)
         {
-            XLiveTransport repo = XLiveTransport.Create(this);
-            repo.Sender = search;
-            repo.Command = "Game.GetCategory";
+            var xt = XLiveTransport.Create(this);
+            xt.Sender = search;
+            xt.Command = "Game.GetCategory";
             // Unlike the other requests, search and its Session are not checked before use here.
-            repo.Parameters.Add("Game_Session", search.Session.ID);
-            ProcessResult hr = await repo.BeginRequestAsync();
+            xt.Parameters.Add("Game_Session", search.Session.ID);
+            ProcessResult hr = await xt.BeginRequestAsync();
             return hr;
         }
 

@@ -560,7 +560,7 @@ namespace ElviRix.Service
 
                             if (ownerTypeStr == "Online")
                             {
-                                String CurrentPlayer = "";
+                                String playerTicket = "";
                                 String isCurrentPlayer = XmlReader.GetAttribute("IsCurrentPlayer");
                                 // A missing IsCurrentPlayer attribute counts as the current
                                 // player, so only an explicit value other than "1" selects the
@@ -572,15 +572,15 @@ namespace ElviRix.Service
                                     // the stored ticket as it is.
                                     if (Command == "Logon.CreateSession" ||Command=="Logon.Logon" ||Command =="Logon.CreateAccount")
                                     {
-                                        CurrentPlayer = XmlReader.GetAttribute("PlayerTicket");
-                                        if (CurrentPlayer == null || CurrentPlayer.Trim() == "")
+                                        playerTicket = XmlReader.GetAttribute("PlayerTicket");
+                                        if (playerTicket == null || playerTicket.Trim() == "")
                                         {
                                             result = ErrorHandler.MakeErrorResult(ErrorCode.LOGON_SERVICE_EMPTY_CURRENTPLAYER_TICKET);
                                             break;
                                         }
                                         else
                                         {
-                                            player.PlayerTicket=CurrentPlayer;
+                                            player.PlayerTicket=playerTicket;
                                         }
                                     }
 
@@ -708,8 +708,8 @@ namespace ElviRix.Service
                             // must match exactly, with no trimming or case folding.
                             if (Command == "Logon.Logon")
                             {
-                                String CurrentPlayer = XmlReader.GetAttribute("PlayerTicket");
-                                if (CurrentPlayer == null || CurrentPlayer.Trim() == "")
+                                String playerTicket = XmlReader.GetAttribute("PlayerTicket");
+                                if (playerTicket == null || playerTicket.Trim() == "")
                                 {
                                     result = ErrorHandler.MakeErrorResult(ErrorCode.LOGON_SERVICE_NO_CURRENT_PLAYER);
                                     break;
@@ -719,7 +719,7 @@ namespace ElviRix.Service
                                     player.ID = XmlReader.GetAttribute("ID");
                                     player.Title = XmlReader.GetAttribute("Title");
                                     player.FeatureStates = ServiceState.Active;
-                                    player.PlayerTicket = CurrentPlayer;
+                                    player.PlayerTicket = playerTicket;
                                     player.Type = PrivacyLevel.Normal;
                                     String photoUrl = XmlReader.GetAttribute("PhotoUrl");
                                     if (photoUrl != null && photoUrl.Trim() != "")

@@ -181,8 +181,8 @@ namespace ElviRix.Service
                 oret = ErrorHandler.MakeErrorResult(ErrorCode.BADRESULT);
                 return oret;
             }
-            IPlayer DeviceX = Transport.Sender as IPlayer;
-            if (DeviceX == null)
+            IPlayer player = Transport.Sender as IPlayer;
+            if (player == null)
             {
                 oret = ErrorHandler.MakeErrorResult(ErrorCode.PARSE_ERROR);
                 return oret;
@@ -224,7 +224,7 @@ namespace ElviRix.Service
                                 oret = ErrorHandler.MakeErrorResult(ErrorCode.MISS_PROFILE_STATE);
                                 return oret;
                             }
-                            DeviceX.OnlineStates = (PresenceStatus)tempState;
+                            player.OnlineStates = (PresenceStatus)tempState;
                             tempProfile = new PlayerProfile2(odid);
                         }
                         else if (reader.Name == "Name")
@@ -336,7 +336,7 @@ namespace ElviRix.Service
             {
                 // Fields parsed before a later exception are still applied, since the profile
                 // object already exists at that point.
-                DeviceX.Profile = tempProfile;
+                player.Profile = tempProfile;
             }
             else
             {
@@ -358,8 +358,8 @@ namespace ElviRix.Service
                 oret = ErrorHandler.MakeErrorResult(ErrorCode.BADRESULT);
                 return oret;
             }
-            IPlayer DeviceX = Transport.Sender as IPlayer;
-            if (DeviceX == null)
+            IPlayer player = Transport.Sender as IPlayer;
+            if (player == null)
             {
                 oret = ErrorHandler.MakeErrorResult(ErrorCode.PARSE_ERROR);
                 return oret;
@@ -387,7 +387,7 @@ namespace ElviRix.Service
                             }
                             // A reply for a different player is refused before any list is
                             // touched, provided the Player element comes ahead of the lists.
-                            if (odid != DeviceX.ID)
+                            if (odid != player.ID)
                             {
                                 oret = ErrorHandler.MakeErrorResult(ErrorCode.NO_MATCH_MY_ID);
                                 break;
@@ -397,9 +397,9 @@ namespace ElviRix.Service
                         {
                            // The list is cleared only when the RecentAchievements element is seen,
                            // so a reply without it appends to the previous contents.
-                           lock (DeviceX.RencentAchievements)
+                           lock (player.RencentAchievements)
                             {
-                                DeviceX.RencentAchievements.Clear();
+                                player.RencentAchievements.Clear();
                             }                                                       
                         }
                         else if (reader.Name == "Achievement")
@@ -421,15 +421,15 @@ namespace ElviRix.Service
                                 temp.Image = XImageManager.GetXImage(pUrl);
                             temp.IsEarned = isEar;
                             temp.IsSecret = isSec;
-                            DeviceX.RencentAchievements.Add(temp);
+                            player.RencentAchievements.Add(temp);
                         }
                         else if (reader.Name == "Games")
                         {
                             // Like the achievements list, the per game list is reset only when a
                             // Games element appears in the reply.
-                            lock (DeviceX.GameAchievement)
+                            lock (player.GameAchievement)
                             {
-                                DeviceX.GameAchievement.Clear();
+                                player.GameAchievement.Clear();
                             }
                         }
                         else if (reader.Name == "Game")
@@ -446,12 +446,12 @@ namespace ElviRix.Service
                             gaTemp.GameName = gName;
                             gaTemp.AwardCount = aCount;
                             gaTemp.TotalCount = tCount;
-                            gaTemp.Owner = DeviceX;
+                            gaTemp.Owner = player;
                             if (pUrl != null && pUrl.Trim() != "")
                                 gaTemp.Image = XImageManager.GetXImage(pUrl);
-                            lock (DeviceX.GameAchievement)
+                            lock (player.GameAchievement)
                             {
-                                DeviceX.GameAchievement.Add(gaTemp);
+                                player.GameAchievement.Add(gaTemp);
                             }
                             
                         }
@@ -488,8 +488,8 @@ namespace ElviRix.Service
                 oret = ErrorHandler.MakeErrorResult(ErrorCode.BADRESULT);
                 return oret;
             }
-            IPlayer DeviceX = Transport.Sender as IPlayer;
-            if (DeviceX == null)
+            IPlayer player = Transport.Sender as IPlayer;
+            if (player == null)
             {
                 oret = ErrorHandler.MakeErrorResult(ErrorCode.PARSE_ERROR);
                 return oret;
@@ -508,31 +508,31 @@ namespace ElviRix.Service
             // three are emptied before parsing; Strangers is left as it was.
             if (tempFollowState == null)
             {
-                DeviceX.MyFirends.Clear();
-                DeviceX.MyFollowers.Clear();
-                DeviceX.MyFollowings.Clear();
+                player.MyFirends.Clear();
+                player.MyFollowers.Clear();
+                player.MyFollowings.Clear();
             }
             else
             {
-                lock (DeviceX)
+                lock (player)
                 {                    
                     // Only the list matching the requested filter is cleared, so a filtered reply
                     // replaces that one list and leaves the others from earlier calls intact.
                     if (tempFollowState == 0)
                     {
-                        DeviceX.Strangers.Clear();
+                        player.Strangers.Clear();
                     }
                     if (tempFollowState == InternalFollowState.FollowPlayer)
                     {
-                        DeviceX.MyFollowings.Clear();
+                        player.MyFollowings.Clear();
                     }
                     if (tempFollowState == InternalFollowState.FollowMe)
                     {
-                        DeviceX.MyFollowers.Clear();
+                        player.MyFollowers.Clear();
                     }
                     if (tempFollowState == InternalFollowState.Friends)
                     {
-                        DeviceX.MyFirends.Clear();
+                        player.MyFirends.Clear();
                     }
                 }
             }
@@ -595,31 +595,31 @@ namespace ElviRix.Service
                             // only followings, followers and friends were cleared above.
                             if (tempFollowState == null)
                             {
-                                lock (DeviceX)
+                                lock (player)
                                 {
                                     if (Friend.FollowState == InternalFollowState.FollowPlayer)
-                                        DeviceX.MyFollowings.Add(Friend);
+                                        player.MyFollowings.Add(Friend);
                                     if (Friend.FollowState == InternalFollowState.FollowMe)
-                                        DeviceX.MyFollowers.Add(Friend);
+                                        player.MyFollowers.Add(Friend);
                                     if (Friend.FollowState == InternalFollowState.Friends)
-                                        DeviceX.MyFirends.Add(Friend);
+                                        player.MyFirends.Add(Friend);
                                 }
                             }
                             else
                             {
-                                lock (DeviceX)
+                                lock (player)
                                 {
                                     // In filtered mode a friend is added only when its own state
                                     // equals the requested filter, so entries of other states in
                                     // the reply are dropped rather than placed in other lists.
                                     if (tempFollowState == 0 && Friend.FollowState == 0)
-                                        DeviceX.Strangers.Add(Friend);
+                                        player.Strangers.Add(Friend);
                                     if (tempFollowState == InternalFollowState.FollowPlayer && Friend.FollowState == InternalFollowState.FollowPlayer)
-                                        DeviceX.MyFollowings.Add(Friend);
+                                        player.MyFollowings.Add(Friend);
                                     if (tempFollowState == InternalFollowState.FollowMe && Friend.FollowState == InternalFollowState.FollowMe)
-                                        DeviceX.MyFollowers.Add(Friend);
+                                        player.MyFollowers.Add(Friend);
                                     if (tempFollowState == InternalFollowState.Friends && Friend.FollowState == InternalFollowState.Friends)
-                                        DeviceX.MyFirends.Add(Friend);
+                                        player.MyFirends.Add(Friend);
                                 }
                                 
                             }
@@ -661,9 +661,9 @@ namespace ElviRix.Service
                 oret = ErrorHandler.MakeErrorResult(ErrorCode.BADRESULT);
                 return oret;
             }
-            IPlayer DeviceX = Transport.Sender as IPlayer;
+            IPlayer player = Transport.Sender as IPlayer;
             
-            if (DeviceX == null)
+            if (player == null)
             {
                 oret = ErrorHandler.MakeErrorResult(ErrorCode.PARSE_ERROR);
                 return oret;
@@ -685,7 +685,7 @@ namespace ElviRix.Service
                         {
                             // Scores are reset on the Scores element, so scores before it would be
                             // discarded and a reply without it adds to the existing list.
-                            DeviceX.MyScores.Clear();
+                            player.MyScores.Clear();
                         }
                         else if (reader.Name == "Score")
                         {
@@ -710,9 +710,9 @@ namespace ElviRix.Service
                                 break;
                             }
                             ScoreClient score = new ScoreClient();
-                            score.PlayerID = DeviceX.ID;
-                            score.Account = DeviceX.AccountName;
-                            score.Title = DeviceX.Title;
+                            score.PlayerID = player.ID;
+                            score.Account = player.AccountName;
+                            score.Title = player.Title;
                             score.GameId = pid;
                             score.GameName = pname;
                             score.LeaderboardId = id;
@@ -727,7 +727,7 @@ namespace ElviRix.Service
                             }
                             if (dpurl != null && dpurl.Trim() != "")
                                 score.Image = XImageManager.GetXImage(dpurl);                            
-                            DeviceX.MyScores.Add(score);
+                            player.MyScores.Add(score);
                         }
                     }
                 }
@@ -765,9 +765,9 @@ namespace ElviRix.Service
                 oret = ErrorHandler.MakeErrorResult(ErrorCode.BADRESULT);
                 return oret;
             }
-            IPlayer DeviceX = Transport.Sender as IPlayer;
+            IPlayer player = Transport.Sender as IPlayer;
 
-            if (DeviceX == null)
+            if (player == null)
             {
                 oret = ErrorHandler.MakeErrorResult(ErrorCode.PARSE_ERROR);
                 return oret;
@@ -790,9 +790,9 @@ namespace ElviRix.Service
                         {
                             // The games list is cleared under its own lock, the same lock used
                             // when adding below.
-                            lock (DeviceX.MyGames)
+                            lock (player.MyGames)
                             {
-                                DeviceX.MyGames.Clear();
+                                player.MyGames.Clear();
                             }                            
                         }
                         else if(reader.Name == "Game")
@@ -827,9 +827,9 @@ namespace ElviRix.Service
                             game.MarketplaceId = marketid;                            
                             if (purl != null && purl.Trim() != "")
                                 game.Image = XImageManager.GetXImage(purl);
-                            lock (DeviceX.MyGames)
+                            lock (player.MyGames)
                             {
-                                DeviceX.MyGames.Add(game);
+                                player.MyGames.Add(game);
                             }                            
                         }
                     }
