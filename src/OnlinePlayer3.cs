@@ -253,8 +253,7 @@ namespace ElviRix
 						{
 							// After a successful upload, the session is queried again to refresh
 							// its data, and that query's result is what the caller gets.
-							ProcessResult updateRet = await CurrentSession.QueryAsync();
-							Ret = updateRet;
+							Ret = await CurrentSession.QueryAsync();
 						}
 					}
 				}
@@ -310,11 +309,9 @@ namespace ElviRix
 		{
 			return Task.Run(async () =>
 			{
-				ProcessResult Ret = null;
 				// This has no try/catch, so service exceptions fault the operation instead of
 				// being turned into a ProcessResult.
-				Ret = await XLiveServiceManager.PlayerService.GetMyGamesAsync(this);
-				return Ret;
+				return await XLiveServiceManager.PlayerService.GetMyGamesAsync(this);
 			}).AsAsyncOperation();
 		}
 		public IAsyncOperation<ProcessResult> GetMyFriendsAsync()
@@ -383,7 +380,6 @@ namespace ElviRix
         /// </summary>
         public SocialMemberContract GetSNSContractAsync(SocialNetworkProvider provider)
         {
-            SocialMemberContract Ret = null;
             if (IsAnonymous || SNSContracts.Count() <= 0)
             {
                 return null;
@@ -391,8 +387,7 @@ namespace ElviRix
             else
             {
                 // The first contract with a matching provider ID wins if there are duplicates.
-                Ret = SNSContracts.FirstOrDefault(s => s.Provider.ID == provider.ID);
-                return Ret;
+                return SNSContracts.FirstOrDefault(s => s.Provider.ID == provider.ID);
             }
         }
         public OpenXGame CurrentSession { get; set; }
@@ -504,7 +499,6 @@ namespace ElviRix
         {
             return Task.Run(async () =>
             {
-                ProcessResult Ret;
                 // A null player faults the operation. An anonymous player gets error 5636 without
                 // contacting the service.
                 if (FollowPlayer == null)
@@ -518,15 +512,13 @@ namespace ElviRix
                 }
 
                 // Sends this player together with the given player to the service.
-                Ret = await XLiveServiceManager.FriendsService.AddFollowAsync(this, FollowPlayer);
-                return Ret;
+                return await XLiveServiceManager.FriendsService.AddFollowAsync(this, FollowPlayer);
             }).AsAsyncOperation();
         }
         public IAsyncOperation<ProcessResult> RemoveFollowAsync(IPlayer FollowPlayer)
         {
             return Task.Run(async () =>
             {
-                ProcessResult Ret;
                 // Same checks as AddFollowAsync: null faults the operation, and an anonymous
                 // player gets error 5636.
                 if (FollowPlayer == null)
@@ -539,15 +531,13 @@ namespace ElviRix
                     return ErrorHandler.MakeErrorResult(ErrorHandler.CAN_NOT_FOLLOW_WITH_ANONYMOUS);
                 }
 
-                Ret = await XLiveServiceManager.FriendsService.RemoveFollowAsync(this, FollowPlayer);
-                return Ret;
+                return await XLiveServiceManager.FriendsService.RemoveFollowAsync(this, FollowPlayer);
             }).AsAsyncOperation();
         }
         public IAsyncOperation<ProcessResult> ShowFollowAsync(IPlayer FollowPlayer)
         {
             return Task.Run(async () =>
             {
-                ProcessResult Ret;
                 // Same checks as AddFollowAsync: null faults the operation, and an anonymous
                 // player gets error 5636.
                 if (FollowPlayer == null)
@@ -560,8 +550,7 @@ namespace ElviRix
                     return ErrorHandler.MakeErrorResult(ErrorHandler.CAN_NOT_FOLLOW_WITH_ANONYMOUS);
                 }
 
-                Ret = await XLiveServiceManager.FriendsService.ShowFollowAsync(this, FollowPlayer);
-                return Ret;
+                return await XLiveServiceManager.FriendsService.ShowFollowAsync(this, FollowPlayer);
             }).AsAsyncOperation();
         }
 	}

@@ -30,8 +30,7 @@ namespace ElviRix
             int versionEnd = assemblyName.IndexOf(",", versionBegin);
             // Skips the 8 characters of "Version=" and takes the text up to the next comma, for
             // example 1.0.0.0.
-            string assenblyVersion = assemblyName.Substring(versionBegin + 8, versionEnd - versionBegin - 8);
-            return assenblyVersion;
+            return assemblyName.Substring(versionBegin + 8, versionEnd - versionBegin - 8);
         }
     }
 }

@@ -21,9 +21,7 @@ namespace ElviRix.Service
 
         public async Task<ProcessResult> AddFollowAsync(OnlinePlayer3 CurrentPlayer, IPlayer FollowPlayer)
         {
-            XLiveTransport Transport;
-            ProcessResult Result;
-            Transport = XLiveTransport.Create(this);
+            XLiveTransport Transport = XLiveTransport.Create(this);
             Transport.Sender = CurrentPlayer;
             Transport.Command = "Friends.AddFollow";
             Transport.Parameters.Add("Player_Ticket", CurrentPlayer.PlayerTicket);
@@ -33,15 +31,12 @@ namespace ElviRix.Service
             Transport.Tag = FollowPlayer;
             Transport.IsSecureTransport = true;
             Transport.IsEncrypt = false;
-            Result = await Transport.BeginRequestAsync();
-            return Result;
+            return await Transport.BeginRequestAsync();
         }
 
         public async Task<ProcessResult> RemoveFollowAsync(OnlinePlayer3 CurrentPlayer, IPlayer FollowPlayer)
         {
-            XLiveTransport Transport;
-            ProcessResult Result;
-            Transport = XLiveTransport.Create(this);
+            XLiveTransport Transport = XLiveTransport.Create(this);
             Transport.Sender = CurrentPlayer;
             Transport.Command = "Friends.RemoveFollow";
             Transport.Parameters.Add("Player_Ticket", CurrentPlayer.PlayerTicket);
@@ -49,15 +44,12 @@ namespace ElviRix.Service
             Transport.Tag = FollowPlayer;
             Transport.IsSecureTransport = true;
             Transport.IsEncrypt = false;
-            Result = await Transport.BeginRequestAsync();
-            return Result;
+            return await Transport.BeginRequestAsync();
         }
 
         public async Task<ProcessResult> ShowFollowAsync(OnlinePlayer3 CurrentPlayer, IPlayer FollowPlayer)
         {
-            XLiveTransport Transport;
-            ProcessResult Result;
-            Transport = XLiveTransport.Create(this);
+            XLiveTransport Transport = XLiveTransport.Create(this);
             Transport.Sender = CurrentPlayer;
             Transport.Command = "Friends.ShowFollow";
             Transport.Parameters.Add("Player_Ticket", CurrentPlayer.PlayerTicket);
@@ -65,8 +57,7 @@ namespace ElviRix.Service
             Transport.Tag = FollowPlayer;
             Transport.IsSecureTransport = true;
             Transport.IsEncrypt = false;
-            Result = await Transport.BeginRequestAsync();
-            return Result;
+            return await Transport.BeginRequestAsync();
         }
 
         /// <summary>

@@ -29,8 +29,7 @@ namespace ElviRix.Service
         {
             // This passes empty filters, so only the search paging and session decide the result.
             // It then uses GameScope.All and Published games.
-            ProcessResult hr = await GetListAsync(search, "", "", "");
-            return hr;
+            return await GetListAsync(search, "", "", "");
         }
 
         /// <summary>
@@ -42,8 +41,7 @@ namespace ElviRix.Service
         public async Task<ProcessResult> GetListAsync(GameSearch2 search, string CategoryID, string Sort, string Tag)
         {
             // The default scope is All and the default status is Published.
-            ProcessResult hr = await GetListAsync(search, GameScope.All, CategoryID, Sort, Tag, PublishStatus2.Published);
-            return hr;
+            return await GetListAsync(search, GameScope.All, CategoryID, Sort, Tag, PublishStatus2.Published);
         }
 
         /// <summary>
@@ -56,8 +54,7 @@ namespace ElviRix.Service
         /// <param name="Tag">根据指定标签查询</param>
         public async Task<ProcessResult> GetListAsync(GameSearch2 search, GameScope type, string CategoryID, string Sort, string Tag)
         {
-            ProcessResult hr = await GetListAsync(search, type, CategoryID, Sort, Tag, PublishStatus2.Published);
-            return hr;
+            return await GetListAsync(search, type, CategoryID, Sort, Tag, PublishStatus2.Published);
         }
 
         /// <summary>
@@ -137,8 +134,7 @@ namespace ElviRix.Service
             xt.Parameters.Add("Size", search.Size.ToString());
             xt.IsSecureTransport = false;
             xt.IsEncrypt = false;
-            ProcessResult hr = await xt.BeginRequestAsync();
-            return hr;
+            return await xt.BeginRequestAsync();
         }
 
         /// <summary>
@@ -162,8 +158,7 @@ namespace ElviRix.Service
             xt.Parameters.Add("Game_ID", session.GameID);
             xt.IsSecureTransport = false;    // 这个命令服务端不支持Https
             xt.IsEncrypt = false;
-            ProcessResult hr = await xt.BeginRequestAsync();
-            return hr;
+            return await xt.BeginRequestAsync();
         }
 
         /// <summary>
@@ -188,8 +183,7 @@ namespace ElviRix.Service
             // This request uses the secure transport while the other game requests here do not.
             xt.IsSecureTransport = true;    // 防止篡改
             xt.IsEncrypt = false;
-            ProcessResult hr = await xt.BeginRequestAsync();
-            return hr;
+            return await xt.BeginRequestAsync();
         }
 
         /// <summary>
@@ -199,8 +193,7 @@ namespace ElviRix.Service
         {
             // This asks for achievements of the current session's game, with no explicit game and
             // no explicit player.
-            ProcessResult hr = await GetAchievementsAsync(achievement, "", null);
-            return hr;
+            return await GetAchievementsAsync(achievement, "", null);
         }
 
         /// <summary>
@@ -251,8 +244,7 @@ namespace ElviRix.Service
             xt.Parameters.Add("Size", achievement.Size.ToString());
             xt.IsSecureTransport = false;
             xt.IsEncrypt = false;
-            ProcessResult hr = await xt.BeginRequestAsync();
-            return hr;
+            return await xt.BeginRequestAsync();
         }
 
         /// <summary>
@@ -276,8 +268,7 @@ namespace ElviRix.Service
             xt.Parameters.Add("Game_Session", session.ID);
             xt.IsSecureTransport = false;
             xt.IsEncrypt = false;
-            ProcessResult hr = await xt.BeginRequestAsync();
-            return hr;
+            return await xt.BeginRequestAsync();
         }
 
 
@@ -291,8 +282,7 @@ namespace ElviRix.Service
             xt.Command = "Game.GetCategory";
             // Unlike the other requests, search and its Session are not checked before use here.
             xt.Parameters.Add("Game_Session", search.Session.ID);
-            ProcessResult hr = await xt.BeginRequestAsync();
-            return hr;
+            return await xt.BeginRequestAsync();
         }
 
 
@@ -310,7 +300,6 @@ namespace ElviRix.Service
             }
 
             OpenXGame session = Transport.Sender as OpenXGame;
-            string Method = Transport.Command;
             if (null == session)
             {
                 hr = ErrorHandler.MakeErrorResult(ErrorCodes.XLiveError_NullSender);
@@ -429,7 +418,6 @@ namespace ElviRix.Service
             }
 
             AchievementPager Achievement = Transport.Sender as AchievementPager;
-            string Method = Transport.Command;
             if (null == Achievement)
             {
                 hr = ErrorHandler.MakeErrorResult(ErrorCodes.XLiveError_NullSender);
@@ -540,7 +528,6 @@ namespace ElviRix.Service
             }
 
             OpenXGame session = Transport.Sender as OpenXGame;
-            string Method = Transport.Command;
             if (null == session)
             {
                 hr = ErrorHandler.MakeErrorResult(ErrorCodes.XLiveError_NullSender);
@@ -667,14 +654,12 @@ namespace ElviRix.Service
                     else if (reader.Name == "ID")
                     {
                         reader.ReadStartElement();
-                        string id = reader.ReadContentAsString();
-                        item.ID = id;
+                        item.ID = reader.ReadContentAsString();
                     }
                     else if (reader.Name == "Name")
                     {
                         reader.ReadStartElement();
-                        string name = reader.ReadContentAsString();
-                        item.Name = name;
+                        item.Name = reader.ReadContentAsString();
                     }
                     else if (reader.Name == "Description")
                     {
@@ -867,7 +852,6 @@ namespace ElviRix.Service
             }
 
             GameSearch2 Sender = Transport.Sender as GameSearch2;
-            string Method = Transport.Command;
             if (null == Sender)
             {
                 hr = ErrorHandler.MakeErrorResult(ErrorCodes.XLiveError_NullSender);

@@ -296,8 +296,6 @@ namespace ElviRix.Service
 				        	    // A new list of scores replaces the one from an earlier page or
 				        	    // query.
 				        	    leaderboard.Scores.Clear();
-				        	    string Type = reader.GetAttribute("Type");
-				        	    string Size = reader.GetAttribute("Size");
 				        	} else if (reader.Name == "Score") {
 				        	    string typeString = reader.GetAttribute("Type");
 				        	    bool isAnonymous = false;

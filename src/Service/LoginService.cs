@@ -115,8 +115,7 @@ namespace ElviRix.Service
             // encrypted.
             transport.IsSecureTransport = true;
             transport.IsEncrypt = false;
-            ProcessResult Result = await transport.BeginRequestAsync();
-            return Result;
+            return await transport.BeginRequestAsync();
         }
 
         /// <summary>
@@ -140,8 +139,7 @@ namespace ElviRix.Service
             transport.Parameters.Add("Anonymous", session.AnonymousID);
             transport.IsSecureTransport = true;
             transport.IsEncrypt = false;
-            ProcessResult Result = await transport.BeginRequestAsync();
-            return Result;
+            return await transport.BeginRequestAsync();
         }
 
         /// <summary>
@@ -163,8 +161,7 @@ namespace ElviRix.Service
             transport.Parameters.Add("Anonymous", session.AnonymousID);
             transport.IsSecureTransport = true;
             transport.IsEncrypt = false;
-            ProcessResult Result = await transport.BeginRequestAsync();
-            return Result;
+            return await transport.BeginRequestAsync();
         }
         
         /// <summary>

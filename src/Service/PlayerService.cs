@@ -27,7 +27,6 @@ namespace ElviRix.Service
         /// </summary>
         public async Task<ProcessResult> GetProfileAsync(OnlinePlayer3 Owner, IPlayer player)
         {
-            ProcessResult ret;
             if (player == null)
                 throw new NullReferenceException("Player can not be null");
             XLiveTransport transport = XLiveTransport.Create(this);
@@ -38,13 +37,11 @@ namespace ElviRix.Service
             transport.Parameters.Add("Player_ID", player.ID);
             transport.IsSecureTransport = false;
             transport.IsEncrypt = false;
-            ret = await transport.BeginRequestAsync();
-            return ret;
+            return await transport.BeginRequestAsync();
         }
 
         public async Task<ProcessResult> GetMyScoresAsync(IPlayer player)
         {
-            ProcessResult ret;
             if (player == null)
                 throw new NullReferenceException("Player can not be null");
             XLiveTransport transport = XLiveTransport.Create(this);
@@ -54,13 +51,11 @@ namespace ElviRix.Service
             transport.Parameters.Add("Account", player.AccountName);
             transport.IsSecureTransport = false;
             transport.IsEncrypt = false;
-            ret = await transport.BeginRequestAsync();
-            return ret;
+            return await transport.BeginRequestAsync();
         }
 
         public async Task<ProcessResult> GetMyScoresAsync(IPlayer player, OpenXGame session,string GameId)
         {
-            ProcessResult ret;
             if (player == null)
                 throw new NullReferenceException("Player can not be null");
             XLiveTransport transport = XLiveTransport.Create(this);
@@ -76,14 +71,12 @@ namespace ElviRix.Service
                 transport.Parameters.Add("Game_ID", GameId);
             transport.IsSecureTransport = false;
             transport.IsEncrypt = false;
-            ret = await transport.BeginRequestAsync();
-            return ret;
+            return await transport.BeginRequestAsync();
 
         }
 
         public async Task<ProcessResult> GetMyScoresAsync(IPlayer player, string LeaderboardId)
         {
-            ProcessResult ret;
             // An empty leaderboard id passes this check and is sent as is; only null is rejected.
             if (player == null || LeaderboardId == null)
                 throw new NullReferenceException("Player or Leaderboard Id can not be null");
@@ -95,13 +88,11 @@ namespace ElviRix.Service
             transport.Parameters.Add("Leaderboard_ID", LeaderboardId);
             transport.IsSecureTransport = false;
             transport.IsEncrypt = false;
-            ret = await transport.BeginRequestAsync();
-            return ret;
+            return await transport.BeginRequestAsync();
         }
 
         public async Task<ProcessResult> GetMyAchievementsAsync(IPlayer player)
         {
-            ProcessResult ret;
             if (player == null)
                 throw new NullReferenceException("Player can not be null");
             XLiveTransport transport = XLiveTransport.Create(this);
@@ -110,13 +101,11 @@ namespace ElviRix.Service
             transport.Parameters.Add("Player_ID", player.ID);
             transport.IsSecureTransport = false;
             transport.IsEncrypt = false;
-            ret = await transport.BeginRequestAsync();
-            return ret;
+            return await transport.BeginRequestAsync();
         }
 
         public async Task<ProcessResult> GetMyAchievementsAsync(IPlayer player,OpenXGame session,string GameId)
         {
-            ProcessResult ret;
             if (player == null)
                 throw new NullReferenceException("Player can not be null");
             XLiveTransport transport = XLiveTransport.Create(this);
@@ -129,13 +118,11 @@ namespace ElviRix.Service
                 transport.Parameters.Add("Game_ID", GameId);
             transport.IsSecureTransport = false;
             transport.IsEncrypt = false;
-            ret = await transport.BeginRequestAsync();
-            return ret;
+            return await transport.BeginRequestAsync();
         }
 
         public async Task<ProcessResult> GetFriendsAsync(IPlayer player, InternalFollowState? followState)
         {
-            ProcessResult ret;
             if (player == null)
                 throw new NullReferenceException("Player can not be null");
             XLiveTransport transport = XLiveTransport.Create(this);
@@ -149,13 +136,11 @@ namespace ElviRix.Service
                 transport.Parameters.Add("Follow_States", ((int)followState).ToString());
             transport.IsSecureTransport = false;
             transport.IsEncrypt = false;
-            ret = await transport.BeginRequestAsync();
-            return ret;
+            return await transport.BeginRequestAsync();
         }
 
         public async Task<ProcessResult> GetMyGamesAsync(IPlayer player)
         {
-            ProcessResult ret;
             if (player == null)
                 throw new NullReferenceException("Player can not be null");
             XLiveTransport transport = XLiveTransport.Create(this);
@@ -164,8 +149,7 @@ namespace ElviRix.Service
             transport.Parameters.Add("Player_ID", player.ID);
             transport.IsSecureTransport = false;
             transport.IsEncrypt = false;
-            ret = await transport.BeginRequestAsync();
-            return ret;
+            return await transport.BeginRequestAsync();
         }
 
         /// <summary>

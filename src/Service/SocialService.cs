@@ -41,8 +41,7 @@ namespace ElviRix.Service
             // Set before the request; the parser registered in the constructor sets the Succeed or
             // Failed state when the reply is parsed.
             session.SetSocialProvidersStatus(RequestState.IsRequesting);
-            ProcessResult response = await trans.BeginRequestAsync();
-            return response;
+            return await trans.BeginRequestAsync();
         }
      
         /// <summary>
@@ -63,8 +62,7 @@ namespace ElviRix.Service
             trans.Parameters.Add("Anonymous", player.CurrentSession.AnonymousID);
             trans.Parameters.Add("Token", loginToken);
 
-            var response = await trans.BeginRequestAsync();
-            return response;
+            return await trans.BeginRequestAsync();
         }
 
         /// <summary>

@@ -23,8 +23,7 @@ namespace ElviRix.Service
             XLiveTransport trans = XLiveTransport.Create(this);
             trans.Sender = timeSync;
             trans.Command = "Tools.UtcNow";
-            var response = await trans.BeginRequestAsync();
-            return response;
+            return await trans.BeginRequestAsync();
         }
 
         /// <summary>
